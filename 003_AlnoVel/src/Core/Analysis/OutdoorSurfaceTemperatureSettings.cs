@@ -1,0 +1,18 @@
+using Newtonsoft.Json;
+
+namespace AlnoVel.Core.Analysis
+{
+    /// <summary>
+    /// This adds only its type key. GetVisualizationColors has no branch for it, so it gets no
+    /// colours.
+    /// </summary>
+    public class OutdoorSurfaceTemperatureSettings : BaseAnalysis, ILimited
+    {
+        [JsonConstructor]
+        public OutdoorSurfaceTemperatureSettings() : base() { }
+
+        [JsonProperty("analysis-type")]
+        public override string Type => "outdoor-surface-temperature";
+
+    }
+}
