@@ -44,6 +44,21 @@ namespace AlnoVel.Tests.Core
         }
 
         [Fact]
+        public void FlippedTriangleBetweenTwoNeighboursIsTheOnlyOneToFlip()
+        {
+            // A flat strip of four counter-clockwise triangles whose second one is flipped.
+            var strip = new InfraMesh(new dotbim.Mesh
+            {
+                Coordinates = new List<double> { 0, 0, 0, 1, 0, 0, 0, 1, 0, 1, 1, 0, 2, 0, 0, 2, 1, 0 },
+                Indices = new List<int> { 0, 1, 2, 1, 2, 3, 1, 4, 3, 4, 5, 3 },
+            });
+
+            var flipped = Assert.Single(MeshAnalysis.FindFlippedTrianglePairs(strip.Triangles.ToList()));
+
+            Assert.Equal(new[] { 1, 2, 3 }, new[] { flipped.A, flipped.B, flipped.C });
+        }
+
+        [Fact]
         public void CoplanarTrianglesAreGroupedWithOneOuterLoop()
         {
             var mesh = SquareWithWall(false, false);

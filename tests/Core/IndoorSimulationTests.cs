@@ -59,6 +59,54 @@ namespace AlnoVel.Tests.Core
             Assert.Equal(3, back.Meshes.Count);
         }
 
+        // A .bim as a file on disk numbers its meshes from 0: a floor slab, a ceiling covering and a wall.
+        static IndoorSimulationStage StageFromMeshesNumberedFromZero()
+        {
+            var file = new dotbim.File
+            {
+                Meshes = { Quad(0, 0), Quad(1, 5), Quad(2, 10) },
+                Elements = { Element(0, "IfcSlab/FLOOR", "Slab"), Element(1, "IfcCovering/CEILING", "Covering"), Element(2, "IfcWall", "Wall") },
+            };
+            var path = Path.Combine(Path.GetTempPath(), "stage-" + System.Guid.NewGuid() + ".bim");
+            file.Save(path);
+            return IndoorSimulationStage.CreateFromBonsaiDotbim(path);
+        }
+
+        [Fact]
+        public void SubtypeAfterTheSlashChoosesTheSlabAndCoveringCategory()
+        {
+            var stage = StageFromMeshesNumberedFromZero();
+
+            Assert.Equal(new[] { "Floor", "Ceiling", "Wall" }, stage.Barriers.Values.Select(b => b.Category.ToString()));
+        }
+
+        [Fact]
+        public void EachExportedElementPointsAtItsOwnMesh()
+        {
+            var back = StageFromMeshesNumberedFromZero().ToDotbimFile();
+
+            Assert.Equal(new[] { 0.0, 5.0, 10.0 }, back.Elements.Select(e => back.Meshes.Single(m => m.MeshId == e.MeshId).Coordinates[0]));
+        }
+
+        [Fact]
+        public void DotbimHelperElementPointsAtTheFilesMesh()
+        {
+            var file = AlnoVel.Core.Geometry.DotbimHelper.BuildDotbimFile("Wall", "{}", Quad(1, 0));
+
+            Assert.Equal(1, Assert.Single(file.Elements).MeshId);
+        }
+
+        [Fact]
+        public void GeometryContainerIsWrittenWithItsPosition()
+        {
+            var container = GeometryContainer.FromDotbimMesh(Quad(1, 0));
+            container.Position = new Speckle.DoubleNumerics.Vector3(2, 3, 4);
+
+            var json = Newtonsoft.Json.Linq.JObject.Parse(container.Serialize());
+
+            Assert.Equal(3, (double)json["position"]["y"]);
+        }
+
         [Fact]
         public void MissingBimFileNamesThePath()
         {

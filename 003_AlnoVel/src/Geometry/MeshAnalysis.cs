@@ -105,6 +105,7 @@ namespace AlnoVel.Geometry
         {
             int triCount = triangles.Count;
             var visited = new bool[triCount];
+            var flipped = new bool[triCount];
             var flippedList = new List<Triangle>();
             var visitedStack = new Queue<int>();
 
@@ -128,9 +129,13 @@ namespace AlnoVel.Geometry
                         {
                             if (!visited[neighbourIndex])
                             {
-                                // Compare ordering of shared edge between neighbors
-                                if (!HasSameOrientation(curTri, triangles[neighbourIndex]))
+                                // Compare ordering of shared edge between neighbors, with the current
+                                // triangle as it will be once the returned triangles are flipped
+                                if (HasSameOrientation(curTri, triangles[neighbourIndex]) == flipped[curTriIndex])
+                                {
+                                    flipped[neighbourIndex] = true;
                                     flippedList.Add(triangles[neighbourIndex]);
+                                }
 
                                 // Marking on enqueue rather than on dequeue keeps each triangle
                                 // from being queued twice.

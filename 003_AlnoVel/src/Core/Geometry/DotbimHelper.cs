@@ -29,10 +29,10 @@ namespace AlnoVel.Core.Geometry
 
             var elements = new List<dotbim.Element>();
 
-            // MeshId 0 refers to the only mesh in Meshes. Qw = 1 is the identity rotation.
+            // The element refers to the only mesh in Meshes. Qw = 1 is the identity rotation.
             var element = new dotbim.Element
             {
-                MeshId = 0,
+                MeshId = mesh.MeshId,
                 Vector = new dotbim.Vector { X = 0, Y = 0, Z = 0 },
                 Rotation = new dotbim.Rotation { Qx = 0, Qy = 0, Qz = 0, Qw = 1.0 },
                 Guid = (id ?? Guid.NewGuid()).ToString(),

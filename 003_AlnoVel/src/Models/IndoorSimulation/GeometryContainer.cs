@@ -44,13 +44,12 @@ namespace AlnoVel.Models.IndoorSimulation
         }
 
         /// <summary>
-        /// Only the setter is used in practice; it converts the incoming Position into the public
-        /// Vector3.
+        /// Converts between the serialized Position and the public Vector3.
         /// </summary>
         [JsonProperty("position")]
         private Position _vector3PositionAsPosition
         {
-            get => _vector3PositionAsPosition;
+            get => Position;
             set { Position = (Vector3)value; }
         }
 

@@ -240,8 +240,10 @@ namespace AlnoVel.Models.IndoorSimulation
             f.Elements = new List<dotbim.Element>();
             f.Info = new Dictionary<string, string>();
 
-            // New mesh IDs start at 1, because 0 marks a mesh that has no ID yet.
-            var meshId = 1;
+            // A mesh with ID 0 (no ID yet, or the first mesh of a file read from disk) gets a new
+            // ID above every ID in use, so each element points at its own mesh.
+            var meshId = 1 + _barriers.Values.Concat<SimulationEntity>(_openings.Values).Concat(_spatialVolumes.Values)
+                .Select(e => e.GetGeometryPayload()).OfType<dotbim.Mesh>().Select(m => m.MeshId).DefaultIfEmpty(0).Max();
             foreach (var kvp in _barriers)
             {
                 var uuid = kvp.Key;
@@ -254,7 +256,7 @@ namespace AlnoVel.Models.IndoorSimulation
                 {
                     // This mutates the mesh held by the entity, so the assigned ID persists on the
                     // entity after export.
-                    if (mesh.MeshId == 0) // This assumes mesh are never going to have an ID of 0, which is probably okay as dotbim.File.Read() starts from 0.
+                    if (mesh.MeshId == 0)
                         mesh.MeshId = meshId++;
                     var element = new dotbim.Element()
                     {
@@ -333,7 +335,7 @@ namespace AlnoVel.Models.IndoorSimulation
 
         /// <summary>
         /// Builds a stage from a dotbim file. Each element's type text before the first '/' chooses
-        /// the entity kind. Categories are tried as opening, then barrier, then spatial volume, so
+        /// the entity kind, and the text after it is handed on as the subtype. Categories are tried as opening, then barrier, then spatial volume, so
         /// the first match wins. Elements whose mesh is missing or whose type maps to no category
         /// are dropped.
         /// </summary>
@@ -372,18 +374,19 @@ namespace AlnoVel.Models.IndoorSimulation
                     SimulationEntity? simEntity = null;
                     
                     var cats = element.Type.Split('/');
+                    var subtype = cats.Length > 1 ? cats[1] : null;
 
-                    if (IfcCategoryMapper.TryGetOpeningCategory(cats[0], out var openingCategory))
+                    if (IfcCategoryMapper.TryGetOpeningCategory(cats[0], out var openingCategory, subtype))
                     {
                         simEntity = new OpeningEntity(openingCategory, bakedMesh);
                         openings.Add(simEntity as OpeningEntity);
                     } 
-                    else if (IfcCategoryMapper.TryGetBarrierCategory(cats[0], out var barrierCategory))
+                    else if (IfcCategoryMapper.TryGetBarrierCategory(cats[0], out var barrierCategory, subtype))
                     {
                         simEntity = new BarrierEntity(barrierCategory, bakedMesh);
                         barriers.Add(simEntity as BarrierEntity);
                     }
-                    else if (IfcCategoryMapper.TryGetSpatialVolumeCategory(cats[0], out var volumeCategory))
+                    else if (IfcCategoryMapper.TryGetSpatialVolumeCategory(cats[0], out var volumeCategory, subtype))
                     {
                         simEntity = new SpatialVolumeEntity(volumeCategory, bakedMesh);
                         volumes.Add(simEntity as SpatialVolumeEntity);
