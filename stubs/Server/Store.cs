@@ -233,7 +233,14 @@ namespace StubServer
             return owner == null || Obj("projects")[owner] == null || OwnedProject(user, owner) != null ? collection : null;
         }
 
-        static Reply Document(JObject collection) => Reply.Json(new JObject { ["uuid"] = collection["uuid"], ["elements"] = collection["elements"] });
+        // A ground-material collection comes back with the offset it was sent.
+        static Reply Document(JObject collection)
+        {
+            var document = new JObject { ["uuid"] = collection["uuid"], ["elements"] = collection["elements"] };
+            if (collection["offset"] != null)
+                document["offset"] = collection["offset"];
+            return Reply.Json(document);
+        }
 
         Reply Changed(JObject collection)
         {

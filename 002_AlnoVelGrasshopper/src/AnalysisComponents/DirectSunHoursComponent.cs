@@ -67,8 +67,8 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
                 var vl = this.AddValueList(param_index, "Hours", "Hours", "Hours of the day.", 46, 23);
 
                 var hourValues = new Dictionary<string, string>();
-                // The default HourBlockFilter member is not offered.
-                foreach (var h in Core.Extensions.EnumExtensions.GetValuesExcept(new HourBlockFilter[] { default(HourBlockFilter) }))
+                // The default HourBlockFilter member is not offered, nor CustomRange, which has no hours of its own.
+                foreach (var h in Core.Extensions.EnumExtensions.GetValuesExcept(new HourBlockFilter[] { default(HourBlockFilter), HourBlockFilter.CustomRange }))
                 {
                     hourValues.Add(h.ToString(), h.ToString());
                 }

@@ -233,8 +233,9 @@ namespace AlnoVel.Grasshopper.Components
             {
                 var materialMeshes = new List<GH_Mesh>();
                 // Each material key gets its own branch in meshGrid, numbered 0, 1, 2 in the order
-                // the Elements dictionary enumerates them.
-                var polygonGroups = project.GroundMaterials.GetPolygons(kvp.Key);
+                // the Elements dictionary enumerates them. Polygons are measured from the project
+                // box corner, as in DeconstructGroundMaterials, so they share the buildings' frame.
+                var polygonGroups = project.GroundMaterials.GetPolygons(kvp.Key, new GeoJSON.Net.Geometry.Position(project.Box[0, 1], project.Box[0, 0]));
                 var materialColor = GrasshopperClient.Instance.GroundMaterialRegistry.Get(kvp.Key).DiffuseColor.ToRGBA();
                 // The ARGB values are cast straight to int, so the registry colour channels must
                 // already lie in 0 to 255 or Color.FromArgb throws.

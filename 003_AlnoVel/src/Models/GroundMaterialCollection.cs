@@ -51,7 +51,7 @@ namespace AlnoVel.Models
 		/// </summary>
 		/// <param name="id">The id of the element whose polygons are returned.</param>
 		/// <param name="origin">An optional origin for the returned polygons. If not
-		/// specified, the southwest corner of the the site bounding box is used.</param>
+		/// specified, the southwest corner of all elements' features is used.</param>
 		public List<List<Geometry.Polygon2D>> GetPolygons( Guid id, GeoJSON.Net.Geometry.IPosition origin = null )
 		{
 			var result = new List<List<Geometry.Polygon2D>>();

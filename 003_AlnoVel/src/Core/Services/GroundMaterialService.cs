@@ -65,7 +65,7 @@ namespace AlnoVel.Core.Services
 
         public async Task<GroundMaterialCollection> Push(Core.Elements.Project project, GroundMaterialCollection collection)
         {
-            // Center is indexed as [lat, lon]: index 1 goes to lon and index 0 goes to lat. Only
+            // Center is indexed as [lon, lat]: index 0 goes to lon and index 1 goes to lat. Only
             // the X extent of Size is sent as the offset size.
             var payload = new
             {
@@ -76,8 +76,8 @@ namespace AlnoVel.Core.Services
                 {
                     center = new
                     {
-                        lon = project.Center[1],
-                        lat = project.Center[0],
+                        lon = project.Center[0],
+                        lat = project.Center[1],
                     },
                     size = project.Size.X
                 }
@@ -103,8 +103,8 @@ namespace AlnoVel.Core.Services
                 {
                     center = new
                     {
-                        lon = project.Center[1],
-                        lat = project.Center[0],
+                        lon = project.Center[0],
+                        lat = project.Center[1],
                     },
                     size = project.Size.X
                 }
@@ -138,8 +138,8 @@ namespace AlnoVel.Core.Services
                 {
                     center = new
                     {
-                        lon = project.Center[1],
-                        lat = project.Center[0],
+                        lon = project.Center[0],
+                        lat = project.Center[1],
                     },
                     size = project.Size.X
                 }
