@@ -74,9 +74,16 @@ namespace GrasshopperCanvas
                 NameNewObjects();
             }
             RhinoApp.Wait();
-            Environment.Exit(0);
+            // The canvas closes as the host does, with the plug-in's requests possibly still in flight.
+            // Mono's Environment.Exit suspends those pool threads and can deadlock on a lock one of
+            // them holds (HttpConnectionPool), so the process ends without the runtime's shutdown.
+            Console.Out.Flush();
+            _exit(0);
             return 0;
         }
+
+        [System.Runtime.InteropServices.DllImport("libc")]
+        private static extern void _exit(int status);
 
         /// <summary>Reads the plug-in's GH_AssemblyInfo and creates every public component and parameter once, with its icon.</summary>
         private static void LoadPlugin(string path)

@@ -1,4 +1,6 @@
+using System.Linq;
 using Xunit;
+using Xunit.Abstractions;
 
 namespace AlnoVel.Tests.Canvas
 {
@@ -6,9 +8,20 @@ namespace AlnoVel.Tests.Canvas
     {
         internal const string LoadDemoSite = ProjectTests.SignIn + "select 3 Demo Site\nbutton 2\n";
 
+        // Selects each item of every Hours list in turn (an index past the end selects the first)
+        // and prints the analysis it builds.
+        private static readonly string WalkHoursLists = string.Concat(
+            from list in new[] { "10 pwc", "12 tci", "15 tcs", "17 sr", "19 dsh", "21 da" }
+            from index in Enumerable.Range(0, 7)
+            select $"select {list.Split(' ')[0]} {index}\njson {list.Split(' ')[1]} Analysis\n");
+
         private readonly ServiceFixture _service;
 
-        public AnalysisTests(ServiceFixture service) => _service = service;
+        public AnalysisTests(ServiceFixture service, ITestOutputHelper output)
+        {
+            _service = service;
+            service.Output = output;
+        }
 
         [Fact]
         public void AnalysisComponentsOutputTheAnalysisOfTheirInputs()
@@ -41,7 +54,7 @@ json sr Analysis
 json dsh Analysis
 json da Analysis
 json svf Analysis
-");
+" + WalkHoursLists);
 
             Assert.Contains("{\"type\":\"pedestrian-wind-comfort\",\"criteria\":\"davenport\",\"timeFrame\":{\"startTime\":{\"hour\":6,\"month\":12,\"day\":1},\"endTime\":{\"hour\":10,\"month\":3,\"day\":32}}", output);
             Assert.Contains("{\"type\":\"wind-speed\",\"wind-speed\":7.5,\"wind-direction\":90.0,", output);
@@ -53,6 +66,7 @@ json svf Analysis
             Assert.Contains("{\"type\":\"direct-sun-hours\",\"timeFrame\":{\"startTime\":{\"hour\":1,\"month\":3,\"day\":1}", output);
             Assert.Contains("{\"type\":\"daylight-availability\",", output);
             Assert.Contains("{\"type\":\"sky-view-factors\",\"displayName\":\"Sky\"", output);
+            Assert.DoesNotContain("Analysis: 0 item(s)", output.Substring(output.IndexOf("> select 10 0")));
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using Xunit.Abstractions;
 
 namespace AlnoVel.Tests.Canvas
 {
@@ -14,13 +15,18 @@ namespace AlnoVel.Tests.Canvas
 
         private readonly ServiceFixture _service;
 
-        public GroundVegetationTests(ServiceFixture service) => _service = service;
+        public GroundVegetationTests(ServiceFixture service, ITestOutputHelper output)
+        {
+            _service = service;
+            service.Output = output;
+        }
 
         [Fact]
         public void GroundMaterialsPushedWithUpdateDeconstructToTheirRegions()
         {
+            var home = ServiceFixture.NewConfigHome();
             var output = _service.Run(Regions + "add UpdateProject u\nwire 2.P u.P\nwire c.Ground u.Ground\nmessages u\nbutton u\nbutton 2\n" +
-                "add ExplodeProject e\nwire 2.P e.Id\nadd DeconstructGroundMaterials d\nwire e.Ground d.Ground\nprint d Asphalt\nbounds d Asphalt\nprint d Soil\nbounds d Soil\nprint d Water\n");
+                "add ExplodeProject e\nwire 2.P e.Id\nadd DeconstructGroundMaterials d\nwire e.Ground d.Ground\nprint d Asphalt\nbounds d Asphalt\nprint d Soil\nbounds d Soil\nprint d Water\n", home);
 
             Assert.Contains("message: +2 Ground Materials", output);
             Assert.Contains("Asphalt: 2 item(s)\n  {0}[0] Mesh (V:4 F:2)\n  {0}[1] Mesh (V:3 F:1)", output);
@@ -28,6 +34,9 @@ namespace AlnoVel.Tests.Canvas
             Assert.Contains("Soil: 1 item(s)\n  {0}[0] Mesh (V:8 F:8)", output);
             Assert.Contains("{0}[0] 200,200,0 .. 300,300,0", ServiceFixture.Step(output, "bounds d Soil"));
             Assert.Contains("Water: 0 item(s)", output);
+            // The offset centre holds the Demo Site's longitude first.
+            var centre = Stored(home, "/api/ground-materials/5c0ffee0-0000-4000-8000-00000000b001")["offset"]["center"];
+            Assert.Equal(new[] { 16.3485, 48.2103 }, new[] { (double)centre["lon"], (double)centre["lat"] });
         }
 
         [Fact]
@@ -66,7 +75,7 @@ namespace AlnoVel.Tests.Canvas
             Assert.Equal(Body(ServiceFixture.Step(output, "json 6")), Body(ServiceFixture.Step(output, "json r")));
             Assert.Equal(Body(ServiceFixture.Step(output, "bounds 6")), Body(ServiceFixture.Step(output, "bounds r")));
             Assert.Contains("\"genusCode\":\"QURO\",\"height\":12.0,", output);
-            var stored = Vegetation(home);
+            var stored = ((JObject)Stored(home, "/api/vegetation/5c0ffee0-0000-4000-8000-00000000a001")["elements"]).Properties();
             Assert.Contains("d0000000-0000-4000-8000-000000000001", stored.Select(p => p.Name));
             Assert.Contains($"Plant: {stored.Count()} item(s)", output);
         }
@@ -84,15 +93,14 @@ namespace AlnoVel.Tests.Canvas
         /// <summary>The lines a step printed after its first one.</summary>
         private static string Body(string step) => step.Substring(step.IndexOf('\n', step.IndexOf('\n') + 1));
 
-        /// <summary>The Demo Site's plants as the service holds them, read with the session the canvas stored.</summary>
-        private JProperty[] Vegetation(string home)
+        /// <summary>A Demo Site collection as the service holds it, read with the session the canvas stored.</summary>
+        private JObject Stored(string home, string path)
         {
             var cookies = JObject.Parse(File.ReadAllText(Path.Combine(home, "AlnoVel", "user.json"))).Properties().First().Value["cookies"];
             using (var web = new WebClient())
             {
                 web.Headers["Authorization"] = "Bearer " + cookies["idToken"];
-                var collection = JObject.Parse(web.DownloadString(_service.BaseUri + "/api/vegetation/5c0ffee0-0000-4000-8000-00000000a001"));
-                return ((JObject)collection["elements"]).Properties().ToArray();
+                return JObject.Parse(web.DownloadString(_service.BaseUri + path));
             }
         }
     }

@@ -5,6 +5,7 @@ using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using Xunit.Abstractions;
 
 namespace AlnoVel.Tests.Canvas
 {
@@ -12,7 +13,11 @@ namespace AlnoVel.Tests.Canvas
     {
         private readonly ServiceFixture _service;
 
-        public LoginTests(ServiceFixture service) => _service = service;
+        public LoginTests(ServiceFixture service, ITestOutputHelper output)
+        {
+            _service = service;
+            service.Output = output;
+        }
 
         [Fact]
         public void LoginRefreshAndLogoutFromTheCanvas()

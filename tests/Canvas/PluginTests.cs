@@ -1,5 +1,6 @@
 using System.Linq;
 using Xunit;
+using Xunit.Abstractions;
 
 namespace AlnoVel.Tests.Canvas
 {
@@ -7,7 +8,11 @@ namespace AlnoVel.Tests.Canvas
     {
         private readonly ServiceFixture _service;
 
-        public PluginTests(ServiceFixture service) => _service = service;
+        public PluginTests(ServiceFixture service, ITestOutputHelper output)
+        {
+            _service = service;
+            service.Output = output;
+        }
 
         [Fact]
         public void PluginLoadsEveryComponentAndParamWithItsIcon()

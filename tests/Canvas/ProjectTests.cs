@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Xunit;
+using Xunit.Abstractions;
 
 namespace AlnoVel.Tests.Canvas
 {
@@ -10,12 +11,16 @@ namespace AlnoVel.Tests.Canvas
 
         private readonly ServiceFixture _service;
 
-        public ProjectTests(ServiceFixture service) => _service = service;
+        public ProjectTests(ServiceFixture service, ITestOutputHelper output)
+        {
+            _service = service;
+            service.Output = output;
+        }
 
         [Fact]
         public void LoadingAProjectOutputsItsContentAndUnloadingClearsIt()
         {
-            var output = _service.Run(SignIn + "button 2\nmessages 2\nprint 2 0\nprint 4\nprint 5\nprint 6\nprint 7\nmenu 2 Unload Project\nmessages 2\n" +
+            var output = _service.Run(SignIn + "button 2\nmessages 2\nprint 2 0\nprint 4\nprint 5\nprint 6\nprint 7\nbounds 7\nmenu 2 Unload Project\nmessages 2\n" +
                 "select 3 Harbour Block\nmenu 2 Load Project\nmessages 2\nmenu 2 Get Analysis\nmenu 2 Get Vegetation\nmessages 2\nprint 8\n");
 
             Assert.Contains("message: Demo Site", output);
@@ -24,6 +29,8 @@ namespace AlnoVel.Tests.Canvas
             Assert.Contains("Buildings: 2 item(s)\n  {0}[0] Mesh (V:8 F:12)", ServiceFixture.Step(output, "print 5"));
             Assert.Contains("{0}[0] QURO", ServiceFixture.Step(output, "print 6"));
             Assert.Contains("GroundMaterials: 1 item(s)", ServiceFixture.Step(output, "print 7"));
+            // The stored water polygon lies in the buildings' frame, where DeconstructGroundMaterials puts it.
+            Assert.Contains("{0}[0] 74.24,111.3,0 .. 111.33,155.83,0", ServiceFixture.Step(output, "bounds 7"));
             var unloaded = output.Split(new[] { "> " }, StringSplitOptions.None).SkipWhile(s => !s.StartsWith("menu 2 Unload")).ElementAt(1);
             Assert.Equal("messages 2\nmessage: \n", unloaded);
             var harbour = ServiceFixture.Step(output, "messages 2");
@@ -60,7 +67,11 @@ namespace AlnoVel.Tests.Canvas
     {
         private readonly ServiceFixture _service;
 
-        public UpdateTests(ServiceFixture service) => _service = service;
+        public UpdateTests(ServiceFixture service, ITestOutputHelper output)
+        {
+            _service = service;
+            service.Output = output;
+        }
 
         [Fact]
         public void UpdatePushesAnalysesAndBuildingsThatComeBackOnLoad()
@@ -95,7 +106,11 @@ namespace AlnoVel.Tests.Canvas
     {
         private readonly ServiceFixture _service;
 
-        public SnapshotTests(ServiceFixture service) => _service = service;
+        public SnapshotTests(ServiceFixture service, ITestOutputHelper output)
+        {
+            _service = service;
+            service.Output = output;
+        }
 
         [Fact]
         public void SnapshotIsCreatedOnceAndAgainOnlyAfterAChange()

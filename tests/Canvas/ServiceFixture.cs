@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using Xunit;
+using Xunit.Abstractions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -19,6 +20,9 @@ namespace AlnoVel.Tests.Canvas
         private readonly Process _server;
 
         public string BaseUri { get; }
+
+        /// <summary>The running test's output, which a failing test shows: Run writes each canvas run to it.</summary>
+        public ITestOutputHelper Output { get; set; }
 
         public ServiceFixture() : this(null)
         {
@@ -69,7 +73,9 @@ namespace AlnoVel.Tests.Canvas
                 {
                     canvas.Kill();
                 }
-                return output.Result + errors.Result;
+                var printed = output.Result + errors.Result;
+                Output?.WriteLine($"canvas script:\n{script}\ncanvas printed:\n{printed}");
+                return printed;
             }
         }
 

@@ -2,6 +2,7 @@ using System.Drawing;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using Xunit.Abstractions;
 
 namespace AlnoVel.Tests.Canvas
 {
@@ -17,7 +18,11 @@ namespace AlnoVel.Tests.Canvas
 
         private readonly ServiceFixture _service;
 
-        public SimulateTests(ServiceFixture service) => _service = service;
+        public SimulateTests(ServiceFixture service, ITestOutputHelper output)
+        {
+            _service = service;
+            service.Output = output;
+        }
 
         private static int Count(string text, string word) => Regex.Matches(text, Regex.Escape(word)).Count;
 

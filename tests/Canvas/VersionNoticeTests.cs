@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using Xunit.Abstractions;
 
 namespace AlnoVel.Tests.Canvas
 {
@@ -30,7 +31,11 @@ namespace AlnoVel.Tests.Canvas
 
         private readonly NewerVersionService _service;
 
-        public VersionNoticeTests(NewerVersionService service) => _service = service;
+        public VersionNoticeTests(NewerVersionService service, ITestOutputHelper output)
+        {
+            _service = service;
+            service.Output = output;
+        }
 
         [Fact]
         public void RemindTomorrowHoldsTheNoticeBackUntilThen()
