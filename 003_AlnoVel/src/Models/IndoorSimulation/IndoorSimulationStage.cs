@@ -243,6 +243,7 @@ namespace AlnoVel.Models.IndoorSimulation
             // A mesh with ID 0 (no ID yet, or the first mesh of a file read from disk) gets a new
             // ID above every ID in use, so each element points at its own mesh.
             var meshId = 1 + _barriers.Values.Concat<SimulationEntity>(_openings.Values).Concat(_spatialVolumes.Values)
+                .Where(e => e.PayloadCategory == GeometryContainer.GeometryPayloadCategory.DotbimMesh)
                 .Select(e => e.GetGeometryPayload()).OfType<dotbim.Mesh>().Select(m => m.MeshId).DefaultIfEmpty(0).Max();
             foreach (var kvp in _barriers)
             {
@@ -335,9 +336,9 @@ namespace AlnoVel.Models.IndoorSimulation
 
         /// <summary>
         /// Builds a stage from a dotbim file. Each element's type text before the first '/' chooses
-        /// the entity kind, and the text after it is handed on as the subtype. Categories are tried as opening, then barrier, then spatial volume, so
-        /// the first match wins. Elements whose mesh is missing or whose type maps to no category
-        /// are dropped.
+        /// the entity kind, and the text after it is handed on as the subtype. Categories are tried
+        /// as opening, then barrier, then spatial volume, so the first match wins. Elements whose
+        /// mesh is missing or whose type maps to no category are dropped.
         /// </summary>
         public static IndoorSimulationStage? CreateFromBonsaiDotbim(string bonsaiBimFilePath)
         {
