@@ -119,8 +119,8 @@ namespace EtoConsole
     }
 
     /// <summary>
-    /// A modal dialog shown as text: prints the title, each label and each button, then presses the
-    /// button named by the next queued answer, or closes without one when none is queued.
+    /// A modal dialog shown as text: prints the title, each label and each button, then, while the
+    /// dialog stays open, presses the button named by the next queued answer, or closes it when none is queued.
     /// </summary>
     public class DialogHandler : ControlHandler, Dialog.IHandler
     {
@@ -174,12 +174,21 @@ namespace EtoConsole
                 }
             }
             open = true;
-            var chosen = ConsolePlatform.Answers.TryDequeue(out string answer)
-                ? buttons.FirstOrDefault(b => string.Equals(b.Text, answer?.Trim(), StringComparison.OrdinalIgnoreCase))
-                : null;
-            output.WriteLine(chosen != null ? $"  -> {chosen.Text}" : answer == null ? "  -> (closed)" : $"  -> (closed: no button '{answer}')");
-            ((ButtonHandler)chosen?.Handler)?.Press();
-            Close();
+            while (open)
+            {
+                var chosen = ConsolePlatform.Answers.TryDequeue(out string answer)
+                    ? buttons.FirstOrDefault(b => string.Equals(b.Text, answer?.Trim(), StringComparison.OrdinalIgnoreCase))
+                    : null;
+                output.WriteLine(chosen != null ? $"  -> {chosen.Text}" : answer == null ? "  -> (closed)" : $"  -> (closed: no button '{answer}')");
+                if (chosen != null)
+                {
+                    ((ButtonHandler)chosen.Handler).Press();
+                }
+                else
+                {
+                    Close();
+                }
+            }
         }
 
         public Task ShowModalAsync()

@@ -94,11 +94,15 @@ namespace AlnoVel.Tests.Canvas
         }
 
         [Fact]
-        public void UpdateForAnotherProjectThanTheLoadedOneWarns()
+        public void UpdateForAnotherProjectThanTheLoadedOneWarnsAndPushesNothing()
         {
-            var output = _service.Run(ProjectTests.SignIn + "button 2\nadd UpdateProject up\nset up 0 51a7e0c2-3b4d-4e5f-9a6b-7c8d9e0f1a2b\nmessages up\n");
+            var output = _service.Run(ProjectTests.SignIn + "button 2\nadd UpdateProject up\nset up 0 3d4e5f60-7a8b-4c9d-8e0f-112233445566\n" +
+                "set up Buildings box 0,0,0 10,10,20\nmessages up\nset up 0 51a7e0c2-3b4d-4e5f-9a6b-7c8d9e0f1a2b\nmessages up\nbutton up\nmenu 2 Load Project\nprint 9\n");
 
+            Assert.Contains("message: +1 Buildings", output);
             Assert.True(output.Contains("Warning: Project has changed."), output);
+            // The buildings of the solve before the id changed are not pushed as an empty list.
+            Assert.Contains("Buildings: 2 item(s)", ServiceFixture.Step(output, "print 9"));
         }
     }
 

@@ -46,6 +46,8 @@ namespace AlnoVel.Tests.Canvas
             Assert.Contains("[dialog] alnovel: New Version Available\n  label: 299 - \"Version 1.1.0 of the plug-in is available. Please update.\"\n" +
                 "  button: Ignore Once\n  button: Remind Tomorrow\n  button: Do not remind me again\n  -> Remind Tomorrow", output);
             Assert.Single(Regex.Matches(output, @"\[dialog\]"));
+            // The button closes the dialog: it is not left open for the user to close.
+            Assert.DoesNotContain("(closed)", output);
             Assert.Contains("message: tester@example.test", output);
             Assert.InRange(RemindAfter(home) - DateTime.Now, TimeSpan.FromHours(23.9), TimeSpan.FromDays(1));
 

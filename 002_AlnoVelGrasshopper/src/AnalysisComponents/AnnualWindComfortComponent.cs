@@ -1,6 +1,6 @@
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
-using AlnoVel.Core.Assets;
+using static AlnoVel.Core.Assets;
 using AlnoVel.Core.Elements;
 using AlnoVel.Grasshopper.Parameters;
 using Newtonsoft.Json;
@@ -33,7 +33,7 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
 			Sixteen = 16
 		}
 
-		protected override Bitmap Icon => Assets.GetImage(NamedAssets.WindComfortIcon);
+		protected override Bitmap Icon => GetImage(NamedAssets.WindComfortIcon24);
 
     /// <summary>
     /// Grasshopper identifies placed components by this GUID, so changing it breaks saved

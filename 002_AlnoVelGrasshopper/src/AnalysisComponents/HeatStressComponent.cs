@@ -1,5 +1,5 @@
 using Grasshopper.Kernel;
-using AlnoVel.Core.Assets;
+using static AlnoVel.Core.Assets;
 using AlnoVel.Core.Elements;
 using AlnoVel.Grasshopper.Parameters;
 using System;
@@ -23,7 +23,7 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
     {
     }
 
-    protected override Bitmap Icon => Assets.GetImage(NamedAssets.HeatStressIcon);
+    protected override Bitmap Icon => GetImage(NamedAssets.HeatStressIcon24);
 
     /// <summary>
     /// Grasshopper identifies placed components by this GUID, so changing it breaks saved

@@ -120,6 +120,7 @@ namespace AlnoVel.Grasshopper.Components
                 collection.Add("asphalt", features);
             }
 
+            brepList.Clear();
             DA.GetDataList(2, brepList);
             if (brepList.Count > 0)
             {
@@ -129,6 +130,7 @@ namespace AlnoVel.Grasshopper.Components
                 collection.Add("concrete", features);
             }
 
+            brepList.Clear();
             DA.GetDataList(3, brepList);
             if (brepList.Count > 0)
             {
@@ -138,6 +140,7 @@ namespace AlnoVel.Grasshopper.Components
                 collection.Add("soil", features);
             }
 
+            brepList.Clear();
             DA.GetDataList(4, brepList);
             if (brepList.Count > 0)
             {
@@ -147,6 +150,7 @@ namespace AlnoVel.Grasshopper.Components
                 collection.Add("vegetation", features);
             }
 
+            brepList.Clear();
             DA.GetDataList(5, brepList);
             if (brepList.Count > 0)
             {

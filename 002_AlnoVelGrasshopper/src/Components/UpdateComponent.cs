@@ -116,6 +116,7 @@ namespace AlnoVel.Grasshopper.Components
             newBuildings.Clear();
             newVegetation.Clear();
             newGroundMaterials = new GroundMaterialCollection();
+            analysisProvided = buildingsProvided = vegetationProvided = groundMaterialsProvided = false;
 
             Message = string.Empty;
 

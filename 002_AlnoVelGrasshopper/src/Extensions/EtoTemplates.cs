@@ -47,17 +47,17 @@ namespace AlnoVel.Grasshopper.Extensions
             // Add buttons
             Button everytimeButton = new Button { Text = "Ignore Once" };
             everytimeButton.Click += (sender, e) => {
-                dialog.Result = DialogResult.Ok;
+                dialog.Close(DialogResult.Ok);
             };
 
             Button tomorrowButton = new Button { Text = "Remind Tomorrow" };
             tomorrowButton.Click += (sender, e) => {
-                dialog.Result = DialogResult.Retry;
+                dialog.Close(DialogResult.Retry);
             };
 
             Button notAgainButton = new Button { Text = "Do not remind me again" };
             notAgainButton.Click += (sender, e) => {
-                dialog.Result = DialogResult.Ignore;
+                dialog.Close(DialogResult.Ignore);
             };
 
             layout.AddRow(everytimeButton);

@@ -124,7 +124,7 @@ namespace AlnoVel.Grasshopper.SimulationComponents
                     // announced.
                     if (CurrentAnalysisList != null && CurrentAnalysisList.Count > 0 && CurrentAnalysisList[0] != null)
                     {
-                        for (int i = 0; i < Params.Output.Count; i++)
+                        for (int i = Params.Output.Count - 1; i >= 0; i--)
                         {
                             var param = Params.Output[i];
                             for (int j = 0; j < param.Recipients.Count; j++)
@@ -245,6 +245,8 @@ namespace AlnoVel.Grasshopper.SimulationComponents
                 List<BaseAnalysis> analysisList = new List<BaseAnalysis>();
                 if (DA.GetDataList(0, analysisList) && analysisList.Count > 0)
                 {
+                    // Null items are left out, so that every output has an analysis behind it.
+                    analysisList.RemoveAll(a => a == null);
                     CurrentAnalysisList = analysisList;
 
                     // A new analysis count or name order rebuilds the outputs and stops this
@@ -264,6 +266,11 @@ namespace AlnoVel.Grasshopper.SimulationComponents
                         buttonPressed = false;
 
                         List<Task> Tasks = new List<Task>();
+                        // The runs report into the arrays of this press: outputs rebuilt meanwhile
+                        // get new arrays and do not take results of the analyses run here.
+                        var results = ProperResults;
+                        var responses = AnalysisResponses;
+                        var flags = ExpireOutputFlags;
                         for (int i = 0; i < analysisList.Count; i++)
                         {
                             // Copies taken per iteration so every lambda captures its own index.
@@ -300,11 +307,11 @@ namespace AlnoVel.Grasshopper.SimulationComponents
                                     {
                                         RhinoApp.WriteLine($"<{taskId}> Completed {analysisList[parameterIndex].DisplayName}!");
 
-                                        ProperResults[parameterIndex] = CurrentAnalysisList[parameterIndex].Result;
+                                        results[parameterIndex] = analysis.Result;
                                         // A non-null entry marks the slot as finished; its text is
                                         // never read.
-                                        AnalysisResponses[parameterIndex] = "responseData";
-                                        ExpireOutputFlags[parameterIndex] = true;
+                                        responses[parameterIndex] = "responseData";
+                                        flags[parameterIndex] = true;
 
                                         OnPingDocument().ScheduleSolution(5, new GH_Document.GH_ScheduleDelegate(Callback));
                                     }));

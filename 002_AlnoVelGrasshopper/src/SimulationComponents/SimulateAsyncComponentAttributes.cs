@@ -44,9 +44,8 @@ namespace AlnoVel.Grasshopper.SimulationComponents
         protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
         {
             base.Render(canvas, graphics, channel);
-            // Drawn on the Wires channel, which is painted after the objects, so the button stays
-            // on top.
-            if (channel == GH_CanvasChannel.Wires)
+            // Drawn on the Objects channel after the body, so the button stays on top.
+            if (channel == GH_CanvasChannel.Objects)
             {
                 GH_Capsule capsule = GH_Capsule.CreateTextCapsule(_buttonBounds, _buttonBounds, _isPressed ? GH_Palette.Grey : GH_Palette.Black, "Run", 5, 0);
                 capsule.Render(graphics, Selected, Owner.Locked, false);

@@ -78,6 +78,8 @@ namespace AlnoVel.Grasshopper.SimulationComponents
             {
                 return;
             }
+            // Null items among the analyses are left out, so that each result has an analysis.
+            Analyses.RemoveAll(a => a == null);
 
             // With auto-update on, every solve runs or restores the analyses before their results
             // are output.
@@ -103,7 +105,7 @@ namespace AlnoVel.Grasshopper.SimulationComponents
                     new ToolStripMenuItem("Force Run", null, (object s, EventArgs e) =>
                     {
                         forceRun = true;
-                        OnButtonPressed(null, EventArgs.Empty);
+                        OnButtonPressed(s, e);
                     });
                 // Analyses is null until the first solve; the exception this throws is caught
                 // below, so only the base items are added.
@@ -131,7 +133,8 @@ namespace AlnoVel.Grasshopper.SimulationComponents
 
         /// <summary>
         /// Blocks the calling thread until each analysis finishes, one after another; any exception
-        /// stops the remaining analyses.
+        /// stops the remaining analyses. A press (button or menu) has a sender; the auto-update call
+        /// from SolveInstance has none.
         /// </summary>
         internal void OnButtonPressed(object sender, EventArgs args)
         {
@@ -187,11 +190,10 @@ namespace AlnoVel.Grasshopper.SimulationComponents
                     id++;
                 }
 
-                if (statusChanged)
+                if (statusChanged && sender != null)
                 {
-                    // Re-solving reads the updated results; with auto-update on this call
-                    // re-enters OnButtonPressed, and only analyses with a status the switch skips
-                    // end the repeat.
+                    // Re-solving reads the updated results. The auto-update call outputs them in
+                    // the solve that made it, so it does not expire and run the analyses again.
                     this.ExpireSolution(true);
                 }
             }

@@ -96,8 +96,9 @@ namespace AlnoVel.Grasshopper.SimulationComponents
                     }
                 }
             }
-            // This passes a mouse-up event to the base mouse-down handler.
-            return base.RespondToMouseDown(sender, e);
+            // Any other release ends the press and goes to the base mouse-up handler.
+            buttonPressed = false;
+            return base.RespondToMouseUp(sender, e);
         }
     }
 }

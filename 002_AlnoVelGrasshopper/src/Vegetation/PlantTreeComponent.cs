@@ -81,9 +81,10 @@ namespace AlnoVel.Grasshopper.Vegetation
                 return;
             }
 
-            // The species input carries a Guid string; the default input is the empty Guid, which
-            // falls through with no output.
-            Guid speciesId = Guid.Parse(species);
+            // The species input carries a Guid string, as the value list gives, or a species name.
+            // The default input is the empty Guid, as is an unknown name: both give no output.
+            Guid speciesId = Guid.TryParse(species, out var id) ? id
+                : GrasshopperClient.Instance.VegetationRegistry.Plants.FirstOrDefault(p => p.Value.DisplayName == species).Key;
             if (speciesId != Guid.Empty)
             {
                 var registry = GrasshopperClient.Instance.VegetationRegistry;
