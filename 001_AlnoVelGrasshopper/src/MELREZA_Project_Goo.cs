@@ -106,7 +106,11 @@ namespace AlnoVel.Grasshopper
 
         public override IGH_GeometricGoo DuplicateGeometry()
         {
-            return new MELREZA_Project_Goo(Value);
+            // The copy takes this goo's meshes and plane, so earlier transforms are kept.
+            var result = new MELREZA_Project_Goo(Value);
+            result._geometryCache = _geometryCache.Select(m => m.DuplicateMesh()).ToList();
+            result._analysisPlane = _analysisPlane;
+            return result;
         }
 
         /// <summary>
@@ -138,7 +142,7 @@ namespace AlnoVel.Grasshopper
 
         public override IGH_GeometricGoo Transform(Transform xform)
         {
-            // Transform rebuilds the cache from the project, so only the new copy's meshes and
+            // Transform copies this goo's meshes and plane, so only the new copy's meshes and
             // plane move; this instance and the project are left unchanged.
             var result = DuplicateGeometry() as MELREZA_Project_Goo;
             foreach (var m in result._geometryCache)

@@ -50,7 +50,7 @@ namespace AlnoVel.Grasshopper.AccountComponents
         {
             base.Render(canvas, graphics, channel);
 
-            if (channel == GH_CanvasChannel.Wires)
+            if (channel == GH_CanvasChannel.Objects)
             {
                 var updateButton = GH_Capsule.CreateTextCapsule(_updateButtonBounds, _updateButtonBounds, _isUpdateButtonPressed ? GH_Palette.Grey : GH_Palette.Black, "Update", 5, 0);
                 updateButton.Render(graphics, Selected, Owner.Locked, false);

@@ -216,6 +216,10 @@ namespace AlnoVel.Grasshopper.AccountComponents
                 // Use the analysis in the loaded project
                 if (projectGUID == Client.Instance.CurrentProject.UUID && !Client.Instance.CurrentProject.IsPlaceholder)
                     _project = Client.Instance.CurrentProject;
+                // A project kept from an earlier id is dropped, so no other project's analyses
+                // are output.
+                else if (_project?.UUID != projectGUID)
+                    _project = null;
             }
 
 

@@ -55,8 +55,9 @@ namespace AlnoVel.Grasshopper.Components
                 // The display names are shown in the list and the lowercase keys are what reach
                 // SolveInstance.
                 Helpers.UpdateValueList(list, values.Keys, values.Values);
-                // Expiring the new list makes it push its selection downstream on the next solve.
-                list.ExpireSolution(true);
+                // Expiring the new list once the running solution has ended makes it push its
+                // selection downstream on the next solve.
+                OnPingDocument().ScheduleSolution(5, _callback => list.ExpireSolution(false));
             }
         }
         private void EnsureValueList_Directions()
@@ -72,7 +73,7 @@ namespace AlnoVel.Grasshopper.Components
                     { "Sixteen", "16" }
                 };
                 Helpers.UpdateValueList(list, values.Keys, values.Values);
-                list.ExpireSolution(true);
+                OnPingDocument().ScheduleSolution(5, _callback => list.ExpireSolution(false));
             }
         }
 

@@ -14,7 +14,7 @@ namespace AlnoVel.Grasshopper.Components
     /// </summary>
     public class MELREZA_OutdoorSurfaceTemperatureSettings_Component : GH_Component
     {
-        private MELREZA_OutdoorSurfaceTemperatureSettings_Component()
+        public MELREZA_OutdoorSurfaceTemperatureSettings_Component()
           : base("MELREZA_OutdoorSurfaceTemperatureSettings", "OutdoorSurfaceTemperatureSettings", "", "AlnoVel", "02 Analysis")
         {
         }

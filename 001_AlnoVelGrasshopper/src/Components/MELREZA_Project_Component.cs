@@ -56,7 +56,8 @@ namespace AlnoVel.Grasshopper.Components
                 var p = Helpers.AddValueList(this, 0, "Projects", "Projects", "Select one Project", 150f);
                 var (names, ids) = client.CurrentUser.GetProjectIdentifiers(false);
                 Helpers.UpdateValueList(p, names, ids);
-                p.ExpireSolution(true); // refresh the value list
+                // refresh the value list once the running solution has ended
+                OnPingDocument().ScheduleSolution(5, _callback => p.ExpireSolution(false));
             }
         }
 
@@ -97,6 +98,12 @@ namespace AlnoVel.Grasshopper.Components
 
             string projectId = String.Empty;
 
+            // Checked before the project id, so Create works with no id connected.
+            if (_createButtonPressed) {
+                _createButtonPressed = false;
+                Commands.CreateNewProjectViaDefaultBrowser();
+            }
+
             // Without an id, it outputs the last loaded id, which is Guid.Empty until a project
             // loads.
             if (!DA.GetData(0, ref projectId)) {
@@ -113,11 +120,6 @@ namespace AlnoVel.Grasshopper.Components
             {
                 _justCreated = false;
                 projectId = _loadedProjectId.ToString();
-            }
-
-            if (_createButtonPressed) {
-                _createButtonPressed = false;
-                Commands.CreateNewProjectViaDefaultBrowser();
             }
 
             bool RefreshData = false;
@@ -159,8 +161,8 @@ namespace AlnoVel.Grasshopper.Components
                 param.MutableNickName = false;
 
                 foreach (var analysis in _loadedProject.Analyses.Values) {
-                    // Each analysis is set one at a time as persistent data.
-                    param.SetPersistentData(analysis);
+                    // Each analysis is appended to the persistent data.
+                    param.PersistentData.Append(new GH_ObjectWrapper(analysis));
                 }
                 param.ExpireSolution(false);
             }

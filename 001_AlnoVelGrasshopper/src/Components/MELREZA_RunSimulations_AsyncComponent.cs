@@ -194,7 +194,12 @@ namespace AlnoVel.Grasshopper.Components
                     break;
                 }
             }
-            if (mightExpire) ExpireSolution(false);
+            if (mightExpire)
+            {
+                // Marks the coming solve as one that only publishes the finished results.
+                _shouldExpire = true;
+                ExpireSolution(false);
+            }
         }
 
 
@@ -212,6 +217,10 @@ namespace AlnoVel.Grasshopper.Components
             {
                 bool runButton = false;
                 DA.GetData(1, ref runButton);
+                // A solve started by Callback does not start the runs again, even with Run held
+                // true or auto-refresh on; it only publishes the results.
+                bool publishOnly = _shouldExpire;
+                _shouldExpire = false;
                 CurrentAnalysisList = analysisList;
 
                 // A change in count or in any DisplayName resets the result arrays and rebuilds
@@ -223,10 +232,15 @@ namespace AlnoVel.Grasshopper.Components
                     VariableParameterMaintenance();
                 }
 
-                else if ((_buttonPressed || _autoRefresh || runButton))
+                else if (_buttonPressed || (!publishOnly && (_autoRefresh || runButton)))
                 {
                     // Cleared before the tasks start, so one click starts a single batch.
                     _buttonPressed = false;
+                    // Outputs restored from a saved document already match, so the arrays may not
+                    // exist yet; each task writes into the arrays of its own run.
+                    var results = ProperResults ??= new AnalysisResult[analysisList.Count];
+                    var responses = AnalysisResponses ??= new string[analysisList.Count];
+                    var flags = ExpireOutputFlags ??= new bool[analysisList.Count];
                     var tasks = new List<Task>();
                     for (int i = 0; i < analysisList.Count; i++)
                     {
@@ -248,11 +262,11 @@ namespace AlnoVel.Grasshopper.Components
                                 RhinoApp.InvokeOnUiThread(() =>
                                 {
                                     RhinoApp.WriteLine($"Analysis {taskId} ({analysisList[parameterIndex].DisplayName}) Completed!");
-                                    ProperResults[parameterIndex] = AnalysisResult.FromAnalysis(CurrentAnalysisList[parameterIndex]);
-                                    AnalysisResponses[parameterIndex] = "responseData";
+                                    results[parameterIndex] = AnalysisResult.FromAnalysis(analysisList[parameterIndex]);
+                                    responses[parameterIndex] = "responseData";
                                     // Marks only this output, so ExpireDownStreamObjects refreshes
                                     // just the recipients of simulations that have finished.
-                                    ExpireOutputFlags[parameterIndex] = true;
+                                    flags[parameterIndex] = true;
                                     // Each completion schedules its own solution 5 ms later, and
                                     // Callback expires the component only if some output flag is
                                     // set.
@@ -330,7 +344,7 @@ namespace AlnoVel.Grasshopper.Components
                 {
                     if (CurrentAnalysisList != null && CurrentAnalysisList.Count > 0 && CurrentAnalysisList[0] != null)
                     {
-                        for (var i = 0; i < Params.Output.Count; i++)
+                        for (var i = Params.Output.Count - 1; i >= 0; i--)
                         {
                             var param = Params.Output[i];
                             // Recipient links are cut on both sides before the param is
@@ -445,8 +459,8 @@ namespace AlnoVel.Grasshopper.Components
         {
             base.Render(canvas, graphics, channel);
 
-            // Drawn on the Wires channel, after the base component body has been rendered.
-            if (channel == GH_CanvasChannel.Wires)
+            // Drawn on the Objects channel, after the base component body has been rendered.
+            if (channel == GH_CanvasChannel.Objects)
             {
                 var button = GH_Capsule.CreateTextCapsule(_buttonBounds, _buttonBounds, _isPressed ? GH_Palette.Grey : GH_Palette.Black, "Run", 5, 0);
                 button.Render(graphics, Selected, Owner.Locked, false);

@@ -14,7 +14,7 @@ namespace AlnoVel.Grasshopper.Components
     /// </summary>
     public class MELREZA_SolarRadiationSettings_Component : GH_Component
     {
-        private MELREZA_SolarRadiationSettings_Component()
+        public MELREZA_SolarRadiationSettings_Component()
           : base("MELREZA_SolarRadiationSettings", "SolarRadiationSettings", "", "AlnoVel", "02 Analysis")
         {
         }

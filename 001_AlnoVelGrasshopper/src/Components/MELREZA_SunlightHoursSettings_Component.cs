@@ -13,7 +13,7 @@ namespace AlnoVel.Grasshopper.Components
     /// </summary>
     public class MELREZA_SunlightHoursSettings_Component : GH_Component
     {
-        private MELREZA_SunlightHoursSettings_Component()
+        public MELREZA_SunlightHoursSettings_Component()
           : base("MELREZA_SunlightHoursSettings", "SunlightHoursSettings", "", "AlnoVel", "02 Analysis")
         {
         }

@@ -92,9 +92,9 @@ namespace AlnoVel.Grasshopper.Utility
       var param = component.Params.Input[paramIndex];
       var doc = component.OnPingDocument();
 
-      // The type needs a public parameterless constructor and must implement IGH_Component, or
-      // comp is null and the next line throws.
-      IGH_Component comp = componentType.Assembly.CreateInstance(componentType.FullName) as IGH_Component;
+      // The type needs a public parameterless constructor and must be a component or a
+      // parameter, or comp is null and the next line throws.
+      IGH_ActiveObject comp = componentType.Assembly.CreateInstance(componentType.FullName) as IGH_ActiveObject;
       comp.Name = name;
       comp.NickName = nickName;
       comp.Description = description;
@@ -114,7 +114,7 @@ namespace AlnoVel.Grasshopper.Utility
       } 
       else
       {
-        source = comp.Params.Output[0];
+        source = ((IGH_Component)comp).Params.Output[0];
         param.AddSource(source);
       }
       return source;
