@@ -177,9 +177,9 @@ namespace AlnoVel.RhinoShared
         /// </summary>
         public static IEnumerable<Mesh> GetFilteredGeometry(IEnumerable<Mesh> meshes, Rectangle3d analysisFrame, double height = 200)
         {
-            // Built from opposite frame corners plus a world Z offset, so the box is axis-aligned
-            // even when the frame plane is rotated.
-            var analysisBox = new BoundingBox(analysisFrame.Corner(0), analysisFrame.Corner(2) + new Vector3d(0, 0, height));
+            // Built from the frame's bounding box plus a world Z offset, so the box is axis-aligned
+            // and covers the frame even when the frame plane is rotated.
+            var analysisBox = BoundingBox.Union(analysisFrame.BoundingBox, analysisFrame.BoundingBox.Max + new Vector3d(0, 0, height));
 
             foreach (var mesh in meshes)
             {

@@ -42,8 +42,12 @@ namespace AlnoVel.Rhinoceros
             e.Display.EnableDepthTesting(true);
 
             // Takes the first planar brep built from the rectangle outline at the active
-            // document's tolerance.
-            var surface = Brep.CreatePlanarBreps(Rectangle.ToNurbsCurve(),RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)[0];
+            // document's tolerance. A degenerate or unset rectangle gives none and draws nothing.
+            var surface = Brep.CreatePlanarBreps(Rectangle.ToNurbsCurve(),RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)?[0];
+            if (surface == null)
+            {
+                return;
+            }
 
             e.Display.DrawBrepShaded(surface, this.Material);
             e.Display.DrawCurve(Rectangle.ToNurbsCurve(), this.Material.Diffuse, 2);

@@ -11,7 +11,7 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
     /// </summary>
     public class MELREZA_ColdStressSettings_Component : GH_Component
     {
-        private MELREZA_ColdStressSettings_Component() : base("MELREZA_ColdStressSettings", "ColdStressSettings", "", "AlnoVel", "02 Analysis") {}
+        public MELREZA_ColdStressSettings_Component() : base("MELREZA_ColdStressSettings", "ColdStressSettings", "", "AlnoVel", "02 Analysis") {}
 
         protected override Bitmap Icon => Helpers.GetBitmap(Core.Properties.Resources.Icon_SunlightHours_24x24);
 

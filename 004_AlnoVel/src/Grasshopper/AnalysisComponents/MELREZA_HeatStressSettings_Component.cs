@@ -11,7 +11,7 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
     /// </summary>
     public class MELREZA_HeatStressSettings_Component : GH_Component
     {
-        private MELREZA_HeatStressSettings_Component() : base("MELREZA_HeatStressSettings", "HeatStressSettings", "", "AlnoVel", "02 Analysis") {}
+        public MELREZA_HeatStressSettings_Component() : base("MELREZA_HeatStressSettings", "HeatStressSettings", "", "AlnoVel", "02 Analysis") {}
 
         protected override Bitmap Icon => Helpers.GetBitmap(Core.Properties.Resources.Icon_SolarRadiation_24x24);
 

@@ -12,7 +12,7 @@ namespace AlnoVel.Grasshopper.Components
     /// </summary>
     public class MELREZA_OutdoorThermalComfortSettings_Component : GH_Component
     {
-        private MELREZA_OutdoorThermalComfortSettings_Component() : base("MELREZA_UTCISettings", "UTCISettings", "", "AlnoVel", "02 Analysis") {}
+        public MELREZA_OutdoorThermalComfortSettings_Component() : base("MELREZA_UTCISettings", "UTCISettings", "", "AlnoVel", "02 Analysis") {}
 
         protected override Bitmap Icon => Helpers.GetBitmap(Core.Properties.Resources.Icon_OutdoorThermalComfort_24x24);
 

@@ -165,7 +165,7 @@ namespace AlnoVel.Grasshopper.Components
             {
                 if (CurrentProject != null && !CurrentProject.IsPlaceholder)
                 {
-                    for (var i = 0; i < Params.Output.Count; i++)
+                    for (var i = Params.Output.Count - 1; i >= 0; i--)
                     {
                         var param = Params.Output[i];
                         // Wires are dropped before unregistering so no downstream object keeps a
