@@ -70,23 +70,26 @@ namespace AlnoVel.Core
                     }
 
                 case HeatStress _:
-                    // This is the shared global instance, not a copy. Update writes the local
-                    // values into it, so they stay there for later calls.
-                    var config = client.VisualizationSettings.VisualConfigurations.HeatStress;
+                    // A fresh copy of the global settings takes the local values, so the shared
+                    // global instance keeps its own values for later calls.
+                    var config = new BaseVisualConfiguration();
+                    config.Update(client.VisualizationSettings.VisualConfigurations.HeatStress);
                     // Throws KeyNotFoundException when Local has no entry for the weather id.
                     // Throws ArgumentNullException when the entry's VisualConfigurations is null.
                     config.Update(client.VisualizationSettings.Local[weatherId].HeatStress.VisualConfigurations);
                     return config;
 
                 case ColdStress _:
-                    var config2 = client.VisualizationSettings.VisualConfigurations.ColdStress;
-                    // Same lookup and in-place update as heat stress, with the same failures.
+                    var config2 = new BaseVisualConfiguration();
+                    config2.Update(client.VisualizationSettings.VisualConfigurations.ColdStress);
+                    // Same lookup and update of a copy as heat stress, with the same failures.
                     config2.Update(client.VisualizationSettings.Local[weatherId].ColdStress.VisualConfigurations);
                     return config2;
 
                 case ThermalComfort _:
-                    var config3 = client.VisualizationSettings.VisualConfigurations.ThermalComfort;
-                    // Same lookup and in-place update as heat stress, with the same failures.
+                    var config3 = new BaseVisualConfiguration();
+                    config3.Update(client.VisualizationSettings.VisualConfigurations.ThermalComfort);
+                    // Same lookup and update of a copy as heat stress, with the same failures.
                     config3.Update(client.VisualizationSettings.Local[weatherId].ThermalComfort.VisualConfigurations);
                     return config3;
 

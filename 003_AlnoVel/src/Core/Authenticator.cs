@@ -149,6 +149,10 @@ namespace AlnoVel.Core
                 try
                 {
                     status = StartListener(redirectUrl);
+                    if (!status)
+                    {
+                        break;
+                    }
 
                     CancellationTokenSource cts = new CancellationTokenSource();
                     cts.CancelAfter(TimeSpan.FromMilliseconds(timeout));
@@ -168,6 +172,11 @@ namespace AlnoVel.Core
 
                     // extract tokens from the request
                     var cookies = ExtractTokens(context);
+                    if (cookies == null)
+                    {
+                        status = false;
+                        break;
+                    }
 
                     // update cookies in the client
                     client.UpdateCookies(cookies, true);
@@ -208,8 +217,11 @@ namespace AlnoVel.Core
                 finally
                 {
                     // The listener is released on every path so the next attempt can bind the same
-                    // port again.
-                    _listener.Stop();
+                    // port again. One that failed to start cannot be stopped, only closed.
+                    if (_listener.IsListening)
+                    {
+                        _listener.Stop();
+                    }
                     _listener.Close();
                     _log.AppendLine("Listener Stopped!");
                 }
@@ -253,6 +265,10 @@ namespace AlnoVel.Core
 
                     // extract tokens from the request
                     var cookies = ExtractTokens(context);
+                    if (cookies == null)
+                    {
+                        return false;
+                    }
 
                     // update cookies in the client
                     client.UpdateCookies(cookies, true);

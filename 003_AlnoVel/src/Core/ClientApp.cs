@@ -47,9 +47,10 @@ namespace AlnoVel.Core {
     public void OnTokensRefreshed(object sender, EventArgs args) {
       HttpResponseMessage message = sender as HttpResponseMessage;
 
-      // Runs only when the sender is a response that carries Set-Cookie headers.
+      // Runs only when the sender is a response that carries Set-Cookie headers. The renewed
+      // cookies replace those of the same name; the other session cookies are kept.
       if (message != null && CommandRunner.TryGetCookies(message, "Set-Cookie", out List<Cookie> cookies)) {
-        UpdateCookies(cookies.ToArray());
+        UpdateCookies(Cookies.Where(kept => !cookies.Any(renewed => renewed.Name == kept.Name)).Concat(cookies).ToArray());
       }
     }
     // This method is called for updating cookie values in the client

@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using AlnoVel.Core.Utility;
 using System.Drawing;
 using System.Diagnostics;
+using System.Globalization;
 
 namespace AlnoVel.Core
 {
@@ -194,9 +195,9 @@ namespace AlnoVel.Core
 
     public static async Task<WeatherLocation> GetClosestWeather(ClientApp clientApp, PointF coordinates)
     {
-      // Coordinates are formatted with the current culture, so a locale with a comma decimal mark
-      // puts commas into the query.
-      string method = $@"{BaseURI}/api/weatherloc?lng={coordinates.X}&lat={coordinates.Y}";
+      // Coordinates are formatted with the invariant culture, so the query always has a '.' decimal
+      // mark.
+      string method = $@"{BaseURI}/api/weatherloc?lng={coordinates.X.ToString(CultureInfo.InvariantCulture)}&lat={coordinates.Y.ToString(CultureInfo.InvariantCulture)}";
       
       WeatherLocation weatherLocation = null;
       JObject jsonResponse = JsonConvert.DeserializeObject(await CommandRunner.Instance.GetAsync(method, clientApp.ApplicationId, clientApp.Cookies, null, clientApp.Version, clientApp.AccessToken, 30000)) as JObject;
@@ -306,7 +307,7 @@ namespace AlnoVel.Core
       string url = $"{BaseURI}/api/projects/{projectId}/geometries";
 
       string result = await CommandRunner.Instance.PutAsync(url, clientApp.ApplicationId, jsonPayload, clientApp.Cookies, 
-        null, clientApp.Version, "", "application/json", 10000);
+        null, clientApp.Version, clientApp.AccessToken, "application/json", 10000);
 
       return result;
     }

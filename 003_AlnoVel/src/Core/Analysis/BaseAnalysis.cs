@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Http;
 using System.Linq;
 using System.Threading;
+using System.Globalization;
 
 using AlnoVel.Core.Utility;
 
@@ -30,6 +31,7 @@ namespace AlnoVel.Core.Analysis
     [JsonSubtypes.KnownSubType(typeof(AnnualWindComfortSettings), "annual-wind-comfort")]
     [JsonSubtypes.KnownSubType(typeof(ColdStressSettings), "cold-stress")]
     [JsonSubtypes.KnownSubType(typeof(HeatStressSettings), "heat-stress")]
+    [JsonSubtypes.KnownSubType(typeof(UTCI), "outdoor-thermal-comfort")]
     public class BaseAnalysis
     {
         /// <summary>
@@ -83,8 +85,8 @@ namespace AlnoVel.Core.Analysis
         public Guid Id { get; set; }
 
         /// <summary>
-        /// This is 512×512. Cells hold doubles, or strings for annual wind comfort, and they stay
-        /// null if the server reported an internal error.
+        /// This is 512×512. Cells hold doubles, or strings for annual wind comfort. It is null if
+        /// the server reported an internal error.
         /// </summary>
         [JsonIgnore]
         public object[,] Result { get; private set; }
@@ -93,9 +95,7 @@ namespace AlnoVel.Core.Analysis
         public bool CanExecute => this.Project != null && !this.Project.IsPlaceholder;
 
         /// <summary>
-        /// 262,144 = 512 × 512, the only grid size ExtractResults produces. Because an error
-        /// response still allocates the grid, a full-size grid alone does not prove the server
-        /// returned data.
+        /// 262,144 = 512 × 512, the only grid size ExtractResults produces.
         /// </summary>
         [JsonIgnore]
         public bool HasResults => this.Result != null && this.Result.Length == 262_144;
@@ -249,10 +249,11 @@ namespace AlnoVel.Core.Analysis
         {
             object[,] output = new object[512, 512];
 
-            // A server error yields an all-null grid that is still returned but never stored in
-            // Result.
+            // A server error clears Result, so a grid from an earlier run is not taken for this
+            // one, and returns an all-null grid.
             if (jsonData.Contains("Internal server error"))
             {
+                this.Result = null;
                 return output;
             }
 
@@ -346,15 +347,11 @@ namespace AlnoVel.Core.Analysis
         /// <param name="timeout">HTTP timeout in milliseconds</param>
         public void Execute(ClientApp clientApp, int timeout = 30000)
         {
-            ExecutionStarted?.Invoke(this, EventArgs.Empty);
-
             Task.Run(async () =>
             {
                 await this.ExecuteAsync(clientApp, timeout);
 
             }).GetAwaiter().GetResult();
-
-            ExecutionCompleted?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -428,8 +425,8 @@ namespace AlnoVel.Core.Analysis
                 IEnumerable<(int Red, int Green, int Blue)> colors = Helpers.ColorSubdivision(hslHues.ToList(), hueColors.Length * factor);
                 this.LegendVisualizationColors = Helpers.ColorSubdivision(hslHues.ToList(), hueColors.Length * config.LegendSubdivisionFactor);
                 int count = colors.Count();
-                double start = double.Parse(config.Steps[0]);
-                double end = double.Parse(config.Steps[1]);
+                double start = double.Parse(config.Steps[0], CultureInfo.InvariantCulture);
+                double end = double.Parse(config.Steps[1], CultureInfo.InvariantCulture);
 
                 // Only binned interpolation is coloured. Otherwise ResultColors keeps whatever it
                 // held before.
@@ -468,8 +465,8 @@ namespace AlnoVel.Core.Analysis
                 IEnumerable<(int Red, int Green, int Blue)> colors = Helpers.ColorSubdivision(hslHues.ToList(), hueColors.Length * factor);
                 this.LegendVisualizationColors = Helpers.ColorSubdivision(hslHues.ToList(), hueColors.Length * config.LegendSubdivisionFactor);
                 int count = colors.Count();
-                double start = double.Parse(config.Steps[0]);
-                double end = double.Parse(config.Steps[1]);
+                double start = double.Parse(config.Steps[0], CultureInfo.InvariantCulture);
+                double end = double.Parse(config.Steps[1], CultureInfo.InvariantCulture);
                 if (isBinned)
                 {
                     this.ResultColors = new Color[512, 512];
@@ -504,8 +501,8 @@ namespace AlnoVel.Core.Analysis
                 IEnumerable<(int Red, int Green, int Blue)> colors = Helpers.ColorSubdivision(hslHues.ToList(), hueColors.Length * factor);
                 this.LegendVisualizationColors = Helpers.ColorSubdivision(hslHues.ToList(), hueColors.Length * config.LegendSubdivisionFactor);
                 int count = colors.Count();
-                double start = double.Parse(config.Steps[0]);
-                double end = double.Parse(config.Steps[1]);
+                double start = double.Parse(config.Steps[0], CultureInfo.InvariantCulture);
+                double end = double.Parse(config.Steps[1], CultureInfo.InvariantCulture);
                 if (isBinned)
                 {
                     this.ResultColors = new Color[512, 512];
@@ -538,8 +535,8 @@ namespace AlnoVel.Core.Analysis
                 IEnumerable<(int Red, int Green, int Blue)> colors = Helpers.ColorSubdivision(hslHues.ToList(), hueColors.Length * factor);
                 this.LegendVisualizationColors = Helpers.ColorSubdivision(hslHues.ToList(), hueColors.Length * config.LegendSubdivisionFactor);
                 int count = colors.Count();
-                double start = double.Parse(config.Steps[0]);
-                double end = double.Parse(config.Steps[1]);
+                double start = double.Parse(config.Steps[0], CultureInfo.InvariantCulture);
+                double end = double.Parse(config.Steps[1], CultureInfo.InvariantCulture);
                 if (isBinned)
                 {
                     this.ResultColors = new Color[512, 512];
@@ -635,8 +632,8 @@ namespace AlnoVel.Core.Analysis
                 IEnumerable<(int, int, int)> hslHues = hueColors.Select(hues => (hues[0], hues[1], hues[2]));
                 IEnumerable<(int Red, int Green, int Blue)> colors = Helpers.ColorSubdivision(hslHues.ToList(), hueColors.Length * factor);
                 this.LegendVisualizationColors = Helpers.ColorSubdivision(hslHues.ToList(), hueColors.Length * config.LegendSubdivisionFactor);
-                double start = double.Parse(config.Steps[0]);
-                double end = double.Parse(config.Steps[1]);
+                double start = double.Parse(config.Steps[0], CultureInfo.InvariantCulture);
+                double end = double.Parse(config.Steps[1], CultureInfo.InvariantCulture);
                 // Wind speed is coloured only when the setting is not binned. It interpolates
                 // linearly between Steps[0] and Steps[1].
                 if (!isBinned)

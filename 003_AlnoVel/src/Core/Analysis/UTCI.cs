@@ -3,8 +3,8 @@ using Newtonsoft.Json;
 namespace AlnoVel.Core.Analysis
 {
     /// <summary>
-    /// This class has no Type override, so it serializes "Unknown Type" and is not registered in
-    /// JsonSubtypes.
+    /// The outdoor thermal comfort analysis; its Type key is registered in JsonSubtypes on
+    /// BaseAnalysis.
     /// </summary>
     public class UTCI : BaseAnalysis, ILimited
     {
@@ -13,6 +13,8 @@ namespace AlnoVel.Core.Analysis
 
         [JsonConstructor]
         public UTCI() : base() { }
-        
+
+        [JsonProperty("analysis-type")]
+        public override string Type => "outdoor-thermal-comfort";
     }
 }

@@ -19,13 +19,13 @@ namespace AlnoVel.Core.Extensions
             token.Register(() => tcs.TrySetCanceled(token), useSynchronizationContext: false);
 
             // The original task is not stopped on cancellation; only the returned task completes
-            // early. Faults are wrapped as an AggregateException.
+            // early. A fault passes on the original exception, not its AggregateException.
             task.ContinueWith(t =>
             {
                 if (task.IsCanceled)
                     tcs.TrySetCanceled();
                 else if (task.IsFaulted)
-                    tcs.TrySetException(t.Exception);
+                    tcs.TrySetException(t.Exception.InnerExceptions);
                 else
                     tcs.TrySetResult(t.Result);
             }, CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);

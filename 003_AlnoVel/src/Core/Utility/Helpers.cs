@@ -149,9 +149,9 @@ namespace AlnoVel.Core.Utility
                 }
                 else if (task.IsFaulted)
                 {
-                    // t.Exception is an AggregateException, so awaiting the result rethrows that
-                    // wrapper rather than the inner exception.
-                    tcs.TrySetException(t.Exception);
+                    // The inner exceptions are passed on, so awaiting the result rethrows the
+                    // original exception rather than its AggregateException wrapper.
+                    tcs.TrySetException(t.Exception.InnerExceptions);
                 }
                 else
                 {
@@ -220,10 +220,11 @@ namespace AlnoVel.Core.Utility
             }
 
             using (MemoryStream ImageStream = new MemoryStream(data))
+            using (Bitmap source = new Bitmap(ImageStream))
             {
-                // The stream is disposed right after the constructor, but GDI+ may read from the
-                // source stream later, so callers should copy the bitmap before drawing from it.
-                bitmap = new Bitmap(ImageStream);
+                // GDI+ may read from the source stream as long as that bitmap lives, so a copy that
+                // does not need the stream is returned and both are disposed here.
+                bitmap = new Bitmap(source);
             }
             return bitmap;
         }

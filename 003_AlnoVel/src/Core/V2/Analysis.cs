@@ -148,18 +148,19 @@ namespace AlnoVel.Core.V2
                 client.AccessToken, 
                 "application/json",
                 timeout);
-            // The decoded text is not stored; Result is not set by this call.
-            await PostExecution(client, response);
+            // The decoded text is turned into the result by the analysis parameters.
+            Result = Parameters.GetResult(client, await PostExecution(client, response));
         }
 
         /// <summary>
-        /// Casts through object; this only succeeds when TAnalysis is IAnalysis itself, and
-        /// otherwise throws InvalidCastException.
+        /// Copies this analysis into an Analysis of IAnalysis, with the same flattened parameters,
+        /// since a generic class cannot be cast to another type argument.
         /// </summary>
         public Analysis<IAnalysis> Cast()
         {
-            var analysis = (Analysis<IAnalysis>) (object) this;
-            return (Analysis<IAnalysis>) (object) analysis;
+            var analysis = new Analysis<IAnalysis> { DisplayName = DisplayName, Parameters = Parameters, Result = Result, ColorMatrix = ColorMatrix, Project = Project, Id = Id };
+            foreach (var pair in _extraParameters) analysis._extraParameters[pair.Key] = pair.Value;
+            return analysis;
         }
 
         /// <inheritdoc />

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using AlnoVel.Core.Utility;
 
@@ -95,8 +96,8 @@ namespace AlnoVel.Core.V2
             // Only the exact string "binned" selects bins; any other value interpolates between
             // the colours.
             var colorInterpBinned = VisualConfiguration.ColorInterpolation == "binned";
-            var lowerBound = double.Parse(VisualConfiguration.Steps[0]);
-            var upperBound = double.Parse(VisualConfiguration.Steps[1]);
+            var lowerBound = double.Parse(VisualConfiguration.Steps[0], CultureInfo.InvariantCulture);
+            var upperBound = double.Parse(VisualConfiguration.Steps[1], CultureInfo.InvariantCulture);
 
             // The colours are re-enumerated for each cell, so ElementAt costs grows with the
             // colour count.

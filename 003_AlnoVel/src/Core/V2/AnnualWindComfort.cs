@@ -34,10 +34,10 @@ namespace AlnoVel.Core.V2
         /// <inheritdoc />
         public AnalysisResult GetResult(ClientApp client, string responseData)
         {
-            // Parses the response as numbers, so AnalysisResult takes the continuous path even
-            // though the legend is discrete.
+            // The cells are category labels, so AnalysisResult takes the discrete path, like the
+            // legend.
             VisualConfiguration = AnalysisVisualizationSettings.GetVisualizationSettings(client, this);
-            var result = JsonConvert.DeserializeObject<double?[][]>(responseData);
+            var result = JsonConvert.DeserializeObject<string[][]>(responseData);
             return new AnalysisResult(result, VisualConfiguration);
         }
 

@@ -38,9 +38,9 @@ namespace AlnoVel.Core.V2
                 .Select(c => Color.FromArgb(c.Item1, c.Item2, c.Item3)).ToArray();
 
             // Get data bounds
-            var lowerBound = double.Parse(VisualConfiguration.Steps[0]);
+            var lowerBound = double.Parse(VisualConfiguration.Steps[0], System.Globalization.CultureInfo.InvariantCulture);
             // Steps[0] and Steps[1] are read as the numeric bounds of the colour scale.
-            var upperBound = double.Parse(VisualConfiguration.Steps[1]);
+            var upperBound = double.Parse(VisualConfiguration.Steps[1], System.Globalization.CultureInfo.InvariantCulture);
             // The continuous legend has the last flag set to false.
             return new ContinuousLegend(resultColors, lowerBound, upperBound, false);
         }

@@ -49,10 +49,10 @@ namespace AlnoVel.Core.V2
                 .Select(c => Color.FromArgb(c.Item1, c.Item2, c.Item3)).ToArray();
 
             // Get data bounds
-            var lowerBound = double.Parse(VisualConfiguration.Steps[0]);
+            var lowerBound = double.Parse(VisualConfiguration.Steps[0], System.Globalization.CultureInfo.InvariantCulture);
             // Steps[0] and Steps[1] hold the bounds as strings; a non-numeric step throws a
             // FormatException.
-            var upperBound = double.Parse(VisualConfiguration.Steps[1]);
+            var upperBound = double.Parse(VisualConfiguration.Steps[1], System.Globalization.CultureInfo.InvariantCulture);
             // Uses a continuous legend even though the result is a comfort rating; the last
             // argument is false here, unlike WindSpeed.
             return new ContinuousLegend(resultColors, lowerBound, upperBound, false);

@@ -50,10 +50,9 @@ namespace AlnoVel.Core.V2
                 .Select(c => Color.FromArgb(c.Item1, c.Item2, c.Item3)).ToArray();
 
             // Get data bounds
-            var lowerBound = double.Parse(VisualConfiguration.Steps[0]);
+            var lowerBound = double.Parse(VisualConfiguration.Steps[0], System.Globalization.CultureInfo.InvariantCulture);
             // Steps[0] and Steps[1] hold the numeric lower and upper bounds as strings;
-            // double.Parse follows the current culture.
-            var upperBound = double.Parse(VisualConfiguration.Steps[1]);
+            var upperBound = double.Parse(VisualConfiguration.Steps[1], System.Globalization.CultureInfo.InvariantCulture);
             // The final true is the only difference from WindComfort's legend.
             return new ContinuousLegend(resultColors, lowerBound, upperBound, true);
         }

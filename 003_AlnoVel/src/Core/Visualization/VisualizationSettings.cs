@@ -80,10 +80,10 @@ public class VisualizationSettings
         if (analysis is HeatStress)
         {
             // Special local visual settings
-            var visualSettings = client.VisualizationSettings.VisualConfigurations.HeatStress;
-            // Update changes the shared HeatStress object in place, so the override stays applied
-            // on every later call and for every later weather unless another override replaces
-            // those values.
+            // A copy of the shared HeatStress settings takes the override, so the shared object
+            // keeps its own values for later calls and other weathers.
+            var visualSettings = new HeatStressVisualConfiguration();
+            visualSettings.Update(client.VisualizationSettings.VisualConfigurations.HeatStress);
             visualSettings.Update(client.VisualizationSettings.Local[weatherId].HeatStress.VisualConfigurations);
 
             return visualSettings;
@@ -92,8 +92,9 @@ public class VisualizationSettings
         if (analysis is ColdStress)
         {
             // Special local visual settings
-            var visualSettings = client.VisualizationSettings.VisualConfigurations.ColdStress;
-            // Same in-place merge as for heat stress; it needs a cold-stress section for the
+            var visualSettings = new ColdStressVisualConfiguration();
+            visualSettings.Update(client.VisualizationSettings.VisualConfigurations.ColdStress);
+            // Same merge into a copy as for heat stress; it needs a cold-stress section for the
             // active weather.
             visualSettings.Update(client.VisualizationSettings.Local[weatherId].ColdStress.VisualConfigurations);
 
@@ -103,8 +104,9 @@ public class VisualizationSettings
         if (analysis is ThermalComfort)
         {
             // Special local visual settings
-            var visualSettings = client.VisualizationSettings.VisualConfigurations.ThermalComfort;
-            // Same in-place merge; it needs a thermal-comfort section for the active weather.
+            var visualSettings = new ThermalComfortVisualConfiguration();
+            visualSettings.Update(client.VisualizationSettings.VisualConfigurations.ThermalComfort);
+            // Same merge into a copy; it needs a thermal-comfort section for the active weather.
             visualSettings.Update(client.VisualizationSettings.Local[weatherId].ThermalComfort.VisualConfigurations);
 
             return visualSettings;
