@@ -58,6 +58,82 @@ namespace AlnoVel.Tests.Core
             Assert.Equal(new[] { 1, 2, 3 }, new[] { flipped.A, flipped.B, flipped.C });
         }
 
+        static InfraMesh TriangleAt(double x) => new InfraMesh(new dotbim.Mesh
+        {
+            Coordinates = new List<double> { x, 0, 0, x + 1, 0, 0, x, 1, 0 },
+            Indices = new List<int> { 0, 1, 2 },
+        });
+
+        [Fact]
+        public void MergedMeshKeepsNormalsAndColoursOnTheirOwnVertices()
+        {
+            var plain = TriangleAt(0);
+            var coloured = TriangleAt(5);
+            coloured.SetNormals(Enumerable.Repeat(Vector3.UnitZ, 3));
+            coloured.SetVertexColors(Enumerable.Repeat(new ColorHDR(1, 0, 0, 1), 3));
+
+            var merged = InfraMesh.MergeMeshes(new[] { plain, coloured });
+
+            Assert.Equal(Vector3.UnitZ, merged.Normals[3]);
+            Assert.Equal(1f, merged.VertexColors[3].R);
+        }
+
+        [Fact]
+        public void MergingAMeshWithATrailingIndexKeepsItsTriangle()
+        {
+            var trailing = new InfraMesh(new dotbim.Mesh { Coordinates = new List<double> { 0, 0, 0, 1, 0, 0, 0, 1, 0 }, Indices = new List<int> { 0, 1, 2, 0 } });
+
+            Assert.Single(InfraMesh.MergeMeshes(new[] { trailing }).Triangles);
+        }
+
+        [Fact]
+        public void RotatedMeshTurnsItsNormalsAndCloneKeepsItsColour()
+        {
+            var mesh = TriangleAt(0);
+            mesh.SetNormals(Enumerable.Repeat(Vector3.UnitZ, 3));
+            mesh.BaseColor = new ColorRGBA(1, 2, 3, 4);
+            double h = System.Math.Sqrt(0.5);
+
+            var turned = mesh.DeepCloneAndTransform(Matrix4x4.CreateFromQuaternion(new Quaternion(h, 0, 0, h)));
+
+            var face = GeometryHelper.CalculateNormal(turned.Vertices[0], turned.Vertices[1], turned.Vertices[2]);
+            Assert.Equal(face.Y, turned.Normals[0].Y, 6);
+            Assert.Equal(face.Z, turned.Normals[0].Z, 6);
+            Assert.Equal(mesh.BaseColor, turned.BaseColor);
+        }
+
+        [Fact]
+        public void EachConstructedElementPointsAtItsOwnMesh()
+        {
+            // New elements around one imported from a dotbim file, whose mesh ID is 1.
+            var elements = new[] { 0.0, 5, 10, 15 }.Select(x => { var e = new InfraElement(); e.AddMesh(TriangleAt(x)); return e; }).ToList();
+            elements[2].UserProperties["dotbim.MeshId"] = 1;
+
+            var file = InfraElement.ConstructDotbimFile(elements);
+
+            Assert.Equal(new[] { 0.0, 5, 10, 15 }, file.Elements.Select(e => file.Meshes.Single(m => m.MeshId == e.MeshId).Coordinates[0]));
+        }
+
+        [Fact]
+        public void CoordinatesBecomeVectorsAtDoublePrecisionAndScaleToAUnitBox()
+        {
+            var points = new List<double> { 5338123.456, 0.1, 0, 5338125.456, 4.1, 6 }.ToVector3List();
+            Assert.Equal(5338123.456, points[0].X);
+            Assert.Equal(0.1, points[0].Y);
+
+            var unit = GeometryHelper.CalculateBounds(GeometryHelper.ScaleToSize(points, Vector3.One));
+
+            Assert.Equal(1, unit.Size.Y, 9);
+        }
+
+        [Fact]
+        public void OpenTriangleRingIsTriangulated()
+        {
+            var polygon = new Polygon2D(new List<Vector2> { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1) });
+
+            Assert.Equal(3, polygon.Triangulate().Count);
+        }
+
         [Fact]
         public void CoplanarTrianglesAreGroupedWithOneOuterLoop()
         {

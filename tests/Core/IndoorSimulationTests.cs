@@ -81,6 +81,13 @@ namespace AlnoVel.Tests.Core
         }
 
         [Fact]
+        public void BaseSlabIsAFloor()
+        {
+            Assert.True(IfcCategoryMapper.TryGetBarrierCategory("IfcSlab", out var category, "BASESLAB"));
+            Assert.Equal(BarrierCategory.Floor, category);
+        }
+
+        [Fact]
         public void EachExportedElementPointsAtItsOwnMesh()
         {
             var back = StageFromMeshesNumberedFromZero().ToDotbimFile();

@@ -81,11 +81,6 @@ namespace AlnoVel.Geometry
 
       var worldPoints = new List<Speckle.DoubleNumerics.Vector3>(points);
 
-      // A size of exactly One returns an unscaled copy, so a unit target size never resizes the
-      // points.
-      if (size == Speckle.DoubleNumerics.Vector3.One)
-        return worldPoints;
-
       ScaleToSizeInPlace(worldPoints, size);
 
       return worldPoints;
@@ -98,9 +93,6 @@ namespace AlnoVel.Geometry
     public static void ScaleToSizeInPlace(IList<Speckle.DoubleNumerics.Vector3> points, Speckle.DoubleNumerics.Vector3 size)
     {
       if (points == null) return;
-
-      if (size == Speckle.DoubleNumerics.Vector3.One)
-        return;
 
       // CalculateBounds throws on an empty list, so an empty points list fails here and not as a
       // no-op.

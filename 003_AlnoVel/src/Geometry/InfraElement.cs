@@ -286,22 +286,17 @@ namespace AlnoVel.Geometry
       // The first element becomes the file itself, with its meshes, schema version and info. Every
       // following element adds only its element and at most one merged mesh.
       var fileDto = elements[0].ToDotbimFile();
-      var curMeshIndex = 0;
-
-      if(elements[0].TryGetDotbimMeshId(out var meshId)) 
-        curMeshIndex = meshId;
+      // New mesh ids count on from the highest id in use, so they never meet an imported one.
+      var newMeshIndex = fileDto.Meshes.Select(dm => dm.MeshId)
+        .Concat(elements.Select(e => e.TryGetDotbimMeshId(out var meshId) ? meshId : 0)).Max();
 
       foreach (var element in elements.Skip(1))
       {
-        fileDto.Elements.Add(element.ToDotbimElement());
+        var dotElement = element.ToDotbimElement();
+        fileDto.Elements.Add(dotElement);
 
-        // Advance to the next mesh id, unless the element was added from a dotbim file and carries its own.
-        curMeshIndex++;
-        // An imported MeshId overrides the running counter. Later non-imported elements then
-        // continue counting from that id, so they can collide with ids used earlier and end up
-        // sharing a mesh that already exists.
-        if (element.TryGetDotbimMeshId(out var elementMeshId))
-          curMeshIndex = elementMeshId;
+        // Take the next new mesh id, unless the element was added from a dotbim file and carries its own.
+        var curMeshIndex = element.TryGetDotbimMeshId(out var elementMeshId) ? elementMeshId : ++newMeshIndex;
 
         // Ensure we don't add the same mesh twice.
         if (fileDto.Meshes.FirstOrDefault(dm => dm.MeshId == curMeshIndex) == null)
@@ -310,6 +305,7 @@ namespace AlnoVel.Geometry
           mesh.MeshId = curMeshIndex;
           fileDto.Meshes.Add(mesh);
         }
+        dotElement.MeshId = curMeshIndex;
       }
 
       return fileDto;

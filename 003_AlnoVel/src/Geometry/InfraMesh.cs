@@ -132,6 +132,7 @@ namespace AlnoVel.Geometry
             clone._vertexColors = new List<ColorHDR>(this._vertexColors);
             clone._uv0 = new List<Vector2>(this._uv0);
             clone._category = this._category;
+            clone.BaseColor = this.BaseColor;
             // DeepClone UserProperties if it's a Dictionary<string, object>
             // WARNING: This does not cover the scenario where complex objects could be cloned by copy constructors, etc.
             try
@@ -158,9 +159,7 @@ namespace AlnoVel.Geometry
         public InfraMesh DeepCloneAndTransform(Matrix4x4 matrix)
         {
             InfraMesh clone = this.DeepClone();
-            // Only vertices are transformed; normals are copied unchanged, so after a rotation
-            // they no longer match the geometry.
-            GeometryHelper.TransformPointsInPlace(clone._vertices, matrix);
+            clone.Transform(matrix);
             return clone;
         }
 
@@ -177,6 +176,9 @@ namespace AlnoVel.Geometry
                 return;
 
             GeometryHelper.TransformPointsInPlace(_vertices, matrix);
+            // Normals turn with the rotation part of the matrix, so they keep matching the geometry.
+            if (HasNormals && Matrix4x4.Decompose(matrix, out _, out var rotation, out _))
+                _normals = _normals.Select(n => Vector3.Transform(n, rotation)).ToList();
         }
 
         /// <summary>
@@ -276,13 +278,13 @@ namespace AlnoVel.Geometry
         /// <param name="indices"></param>
         public void SetIndices(IEnumerable<int> indices)
         {
-            // The array is materialised once so the input can be walked by position; a count that
-            // is not a multiple of 3 makes the final iteration read past the end and throw.
+            // The array is materialised once so the input can be walked by position; triangles are
+            // built from complete index triples only, as in the dotbim constructor.
             var indicesArray = indices.ToArray();
             var trianglesCount = indicesArray.Length / 3;
              var triangles = new List<Triangle>(trianglesCount);
 
-            for (int i = 0; i < indicesArray.Length; i += 3)
+            for (int i = 0; i + 2 < indicesArray.Length; i += 3)
             {
                 triangles.Add(new Triangle { A = indicesArray[i], B = indicesArray[i + 1], C = indicesArray[i + 2] });
             }
@@ -394,10 +396,12 @@ namespace AlnoVel.Geometry
                 mergedVertices.AddRange(mesh.Vertices);
 
                 //Normals data
+                // Earlier meshes without normals are padded with zero normals first, so normals
+                // stay aligned with vertices; short normal lists are padded by repeating their
+                // last normal.
+                if (mesh.HasNormals && mergedNormals.Count < offset)
+                    mergedNormals.AddRange(Enumerable.Repeat(Vector3.Zero, offset - mergedNormals.Count));
                 mergedNormals.AddRange(mesh.Normals);
-                // Short normal lists are padded by repeating their last normal so normals stay
-                // aligned with vertices; a mesh with no normals adds nothing, which shifts every
-                // later mesh's normals.
                 var normalDiff = vertCount - mesh.Normals.Count;
                 if (mesh.Normals.Count > 0 && normalDiff > 0)
                     mergedNormals.AddRange(Enumerable.Repeat(mesh.Normals.Last(), normalDiff));
@@ -425,10 +429,12 @@ namespace AlnoVel.Geometry
                 }
 
                 //Vertex Color Data
+                // Padding is checked against the merged list, so missing colours are filled with
+                // ColorHDR.Empty once any mesh contributes colours, for earlier meshes too.
+                if (mesh.HasVertexColors && mergedVertexColors.Count < offset)
+                    mergedVertexColors.AddRange(Enumerable.Repeat(ColorHDR.Empty, offset - mergedVertexColors.Count));
                 mergedVertexColors.AddRange(mesh.VertexColors);
                 var vertColorDiff = vertCount - mesh.VertexColors.Count;
-                // Padding is checked against the merged list, so missing colours are filled with
-                // ColorHDR.Empty once any earlier mesh contributed colours.
                 if(mergedVertexColors.Count > 0 && vertColorDiff > 0)
                     mergedVertexColors.AddRange(Enumerable.Repeat(ColorHDR.Empty, vertColorDiff));
 

@@ -115,9 +115,9 @@ namespace AlnoVel.Geometry
         /// <returns></returns>
         public virtual List<int> Triangulate()
         {
-            // Four points are required, consistent with a closed ring that repeats its first point
-            // as its last, so a triangle needs 4 entries.
-            if (OuterRing == null || OuterRing.Count < 4)
+            // Three points are required; a closed ring that repeats its first point as its last is
+            // read without that closing point.
+            if (OuterRing == null || OuterRing.Count < 3)
                 return new List<int>();
 
             return Earcut2D.Triangulate(this);

@@ -35,11 +35,9 @@ public static class VectorExtensions
         // with 8 values, i takes 2 and 5 and then 8 ends the loop.
         for (int i = offset; i < coordinates.Count; i += 3)
         {
-            // Values pass through float, so doubles lose precision here, e.g. 0.1 comes back as
-            // about 0.100000001.
-            var x = (float)coordinates[i - 2];
-            var y = (float)coordinates[i - 1];
-            var z = (float)coordinates[i];
+            var x = coordinates[i - 2];
+            var y = coordinates[i - 1];
+            var z = coordinates[i];
             // The matrix is applied as a point transform, so any translation in it moves every
             // vertex.
             var v =

@@ -113,11 +113,11 @@ namespace AlnoVel.Models.IndoorSimulation
 
         /// <summary>
         /// Subtype keys are upper case and compared case-sensitively, so "floor" falls through to
-        /// Unknown. A base slab maps to Ceiling, not Floor.
+        /// Unknown. A base slab, which bounds the space from below, maps to Floor.
         /// </summary>
         private static readonly Dictionary<string, BarrierCategory> SlabTypeMapping = new Dictionary<string, BarrierCategory>
         {
-            { "BASESLAB", BarrierCategory.Ceiling },
+            { "BASESLAB", BarrierCategory.Floor },
             { "FLOOR", BarrierCategory.Floor },
             { "LANDING", BarrierCategory.Generic },
             { "ROOF", BarrierCategory.Roof },
