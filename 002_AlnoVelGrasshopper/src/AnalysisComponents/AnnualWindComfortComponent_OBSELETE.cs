@@ -45,9 +45,9 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
                 }
 
                 vl.Update(criteriaMap);
-                // Expiring with recompute makes the new list push its selection into this
-                // component straight away.
-                vl.ExpireSolution(true);
+                // Expiring the new list once this solution has ended makes it push its selection
+                // into this component.
+                OnPingDocument().ScheduleSolution(5, _callback => vl.ExpireSolution(false));
             }
         }
 
@@ -67,7 +67,7 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
                 }
 
                 vl.Update(directionsMap);
-                vl.ExpireSolution(true);
+                OnPingDocument().ScheduleSolution(5, _callback => vl.ExpireSolution(false));
             }
         }
 

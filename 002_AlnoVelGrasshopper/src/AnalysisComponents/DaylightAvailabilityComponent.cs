@@ -56,7 +56,7 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
                 vl.Update(monthValues);
 
                 // Expire the new list so it supplies a value to this component.
-                vl.ExpireSolution(true);
+                OnPingDocument().ScheduleSolution(5, _callback => vl.ExpireSolution(false));
             }
         }
 
@@ -76,7 +76,7 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
 
                 vl.Update(hourValues);
 
-                vl.ExpireSolution(true);
+                OnPingDocument().ScheduleSolution(5, _callback => vl.ExpireSolution(false));
             }
         }
 

@@ -55,7 +55,7 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
                 vl.Update(monthValues);
 
                 // Expiring the new list makes it send its selection into this component.
-                vl.ExpireSolution(true);
+                OnPingDocument().ScheduleSolution(5, _callback => vl.ExpireSolution(false));
             }
         }
 
@@ -75,7 +75,7 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
 
                 vl.Update(hourValues);
 
-                vl.ExpireSolution(true);
+                OnPingDocument().ScheduleSolution(5, _callback => vl.ExpireSolution(false));
             }
         }
 

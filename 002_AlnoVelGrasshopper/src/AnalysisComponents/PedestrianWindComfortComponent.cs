@@ -98,7 +98,7 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
                 valueList.Update(dict);
 
                 // Expiring the new list makes it push its selection into this component.
-                valueList.ExpireSolution(true);
+                OnPingDocument().ScheduleSolution(5, _callback => valueList.ExpireSolution(false));
             }
         }
 
@@ -123,7 +123,7 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
                 }
 
                 valueList.Update(dict);
-                valueList.ExpireSolution(true);
+                OnPingDocument().ScheduleSolution(5, _callback => valueList.ExpireSolution(false));
             }
         }
 
@@ -138,7 +138,7 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
                     dict.Add(item.ToString(), item.ToString());
 
                 valueList.Update(dict);
-                valueList.ExpireSolution(true);
+                OnPingDocument().ScheduleSolution(5, _callback => valueList.ExpireSolution(false));
             }
         }
     }

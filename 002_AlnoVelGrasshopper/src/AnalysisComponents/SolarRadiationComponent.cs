@@ -38,7 +38,7 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
                     dict.Add(item.ToString(), item.ToString());
                 valueList.Update(dict);
 
-                valueList.ExpireSolution(true);
+                OnPingDocument().ScheduleSolution(5, _callback => valueList.ExpireSolution(false));
             }
         }
         private void EnsureHoursValueList()
@@ -54,7 +54,7 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
                     dict.Add(item.ToString(), item.ToString());
 
                 valueList.Update(dict);
-                valueList.ExpireSolution(true);
+                OnPingDocument().ScheduleSolution(5, _callback => valueList.ExpireSolution(false));
             }
         }
 

@@ -128,7 +128,7 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
                     dict.Add(pair.Value.ToString(), pair.Key);
                 valueList.Update(dict);
 
-                valueList.ExpireSolution(true);
+                OnPingDocument().ScheduleSolution(5, _callback => valueList.ExpireSolution(false));
             }
         }
         private void EnsureSeasonsValueList()
@@ -152,7 +152,7 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
                 }
                 valueList.Update(dict);
 
-                valueList.ExpireSolution(true);
+                OnPingDocument().ScheduleSolution(5, _callback => valueList.ExpireSolution(false));
             }
         }
         private void EnsureHoursValueList()
@@ -168,7 +168,7 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
                     dict.Add(item.ToString(), item.ToString());
 
                 valueList.Update(dict);
-                valueList.ExpireSolution(true);
+                OnPingDocument().ScheduleSolution(5, _callback => valueList.ExpireSolution(false));
             }
         }
     }

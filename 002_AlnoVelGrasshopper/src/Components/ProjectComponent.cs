@@ -86,7 +86,7 @@ namespace AlnoVel.Grasshopper.Components
                     list.SelectItem(selectedIndex);
                     // Expiring the list pushes the selected project id into input 0 and triggers a
                     // new solution of this component.
-                    list.ExpireSolution(true);
+                    OnPingDocument().ScheduleSolution(5, _callback => list.ExpireSolution(false));
                 }
             }
             else

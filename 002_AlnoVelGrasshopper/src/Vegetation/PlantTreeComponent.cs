@@ -133,7 +133,7 @@ namespace AlnoVel.Grasshopper.Vegetation
                 // The first species is selected and the solution expired so the new list's value
                 // drives a fresh solve.
                 valueList.SelectItem(0);
-                valueList.ExpireSolution(true);
+                OnPingDocument().ScheduleSolution(5, _callback => valueList.ExpireSolution(false));
             }
         }
         #endregion
