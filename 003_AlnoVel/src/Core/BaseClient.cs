@@ -226,9 +226,9 @@ public abstract class BaseClient
             var parts = AccessToken.Split('.');
             if (parts.Length < 2) return long.MaxValue;
 
-            // Converts base64url to base64 alphabet; the JWT payload is the second dot-separated
-            // segment.
-            var payloadJson = DataCompression.DecodeFromBase64(parts[1].Replace('-', '+').Replace('_', '/'));
+            // Converts base64url to base64 alphabet and restores the dropped padding; the JWT
+            // payload is the second dot-separated segment.
+            var payloadJson = DataCompression.DecodeFromBase64(parts[1].Replace('-', '+').Replace('_', '/'), padding: true);
 
             var payload = JObject.Parse(payloadJson);
             var iat = payload.Value<long?>("iat");
@@ -271,9 +271,9 @@ public abstract class BaseClient
         if (!hasTokens)
             return false;
 
-        var decodedToken = AccessToken.Split('.')[1];
+        var decodedToken = AccessToken.Split('.')[1].Replace('-', '+').Replace('_', '/');
         var tokenExpirity = JObject
-                .Parse(DataCompression.DecodeFromBase64(decodedToken))["exp"]
+                .Parse(DataCompression.DecodeFromBase64(decodedToken, padding: true))["exp"]
                 .Value<string>();
 
         // exp is in Unix seconds; a token whose exp has passed is refreshed synchronously before

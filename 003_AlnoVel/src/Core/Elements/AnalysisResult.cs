@@ -223,11 +223,15 @@ namespace AlnoVel.Core.Elements
             ResultType = analysis.ResultType;
             DisplayName = analysis.DisplayName;
             AnalysisType = analysis.Type;
-            string body = ExtractResultData();
-            PopulateDataMatrix(body);
-            // Order matters: the colour matrix needs Size and the data matrices, and the bitmap
-            // below needs the colour matrix.
-            PopulateColorMatrix();
+            // A result that has not been run yet has no data, and its bitmap is the placeholder.
+            if (HasValues)
+            {
+                string body = ExtractResultData();
+                PopulateDataMatrix(body);
+                // Order matters: the colour matrix needs Size and the data matrices, and the bitmap
+                // below needs the colour matrix.
+                PopulateColorMatrix();
+            }
             
             // Ensure bitmaps are up to date
             ResultBitmap = GetBitmap();
@@ -433,23 +437,23 @@ namespace AlnoVel.Core.Elements
             // Datamatrix is set (Categorical, numeric, etc)
             if (HasValues)
             {
-                // The loops below read a fixed 512 by 512 region, so Size must be at least 512 in
-                // both directions or indexing throws.
-                using (var bitmap = result = new Bitmap(Size.X, Size.Y))
+                // Size.X counts the matrix rows and Size.Y its columns, so the image is Size.Y wide
+                // and Size.X high.
+                using (var bitmap = result = new Bitmap(Size.Y, Size.X))
                 {
                     var count = 0;
-                    for (int x = 0; x < 512; x++)
+                    for (int x = 0; x < Size.Y; x++)
                     {
-                        for (int y = 0; y < 512; y++)
+                        for (int y = 0; y < Size.X; y++)
                         {
                             // ColorMatrix is indexed [row, column] with y first, and rows are
-                            // written bottom-up (511 - y), so row 0 ends up at the bottom of the
-                            // image.
+                            // written bottom-up (Size.X - 1 - y), so row 0 ends up at the bottom of
+                            // the image.
                             var pixel = (Color?)ColorMatrix[y, x];
                             if (pixel == null)
                                 pixel = Color.Transparent;
 
-                            result.SetPixel(x, 511 - y, pixel.Value);
+                            result.SetPixel(x, Size.X - 1 - y, pixel.Value);
                             count++;
                         }
                     }

@@ -83,6 +83,12 @@ namespace AlnoVel.Core.Elements
         /// </summary>
         private const long TOKEN_REFRESH_THRESHOLD_SECONDS = 3000; // 50 minutes
 
+        /// <summary>
+        /// The analysis whose ExecuteAsync the current async flow runs, so that OnRequestExecuted
+        /// tells its own request from those of other analyses on the shared HTTP service.
+        /// </summary>
+        static readonly System.Threading.AsyncLocal<BaseAnalysis> executingAnalysis = new System.Threading.AsyncLocal<BaseAnalysis>();
+
         [JsonIgnore]
         public abstract ResultType ResultType { get; }
 
@@ -343,6 +349,7 @@ namespace AlnoVel.Core.Elements
                 }
             }
 
+            executingAnalysis.Value = this;
             int retry = 0;
             var errorLog = new System.Text.StringBuilder();
             bool authRefreshed = false;
@@ -380,9 +387,9 @@ namespace AlnoVel.Core.Elements
                 catch (Exception ex)
                 {
                     // A 401 is detected from the exception message text. It triggers one token
-                    // refresh and consumes one attempt. If the 401 falls on the last attempt, the
-                    // loop ends without throwing.
-                    if (!authRefreshed && ex is HttpRequestException && ex.Message.Contains("status code 401"))
+                    // refresh and consumes one attempt. A 401 on the last attempt leaves no retry,
+                    // so it fails like any other error.
+                    if (!authRefreshed && retry < maxRetry && ex is HttpRequestException && ex.Message.Contains("status code 401"))
                     {
                         // Refresh the tokens once and retry
                         authRefreshed = true;
@@ -433,10 +440,12 @@ namespace AlnoVel.Core.Elements
 
         /// <summary>
         /// Maps the HTTP outcome onto Status, then unsubscribes so that one request notifies this
-        /// analysis only once.
+        /// analysis only once. Requests that this analysis's own run did not send are ignored.
         /// </summary>
         private void OnRequestExecuted(object sender, EventArgs args)
         {
+            if (!ReferenceEquals(executingAnalysis.Value, this))
+                return;
             if (sender is HttpResponseMessage response)
             {
                 if (response.StatusCode == HttpStatusCode.OK)

@@ -154,7 +154,7 @@ namespace AlnoVel.Core.Elements
                 var proj = string.IsNullOrWhiteSpace(client?.ActiveProject?.Name) ? "New Snapshot" : client.ActiveProject.Name;
                 snapshotName = $"{proj}-{utcDate:yyyy-MM-ddTHH:mm:ss.fff}Z";
             }
-            var body = "{\"name\": \"" + snapshotName + "\", \"description\": \"" + snapshotDescription + "\" }";
+            var body = new JObject { ["name"] = snapshotName, ["description"] = snapshotDescription }.ToString(Formatting.None);
 
             return await CommandHandler.ExecuteVerboseAsync(
                 async () => await HttpService.Instance.SendRequestAsync(

@@ -39,8 +39,8 @@ namespace AlnoVel.Core.Extensions
                 return obj;
             }
 
-            // Handle ICloneable
-            if (obj is ICloneable cloneable)
+            // Handle ICloneable; arrays are cloneable too, but are copied item by item below
+            if (obj is ICloneable cloneable && !type.IsArray)
             {
                 // ICloneable.Clone may itself be shallow, depending on the type.
                 return cloneable.Clone();
@@ -104,7 +104,8 @@ namespace AlnoVel.Core.Extensions
                     return array;
                 }
 
-                return clonedList;
+                // Other collections (e.g. HashSet) are rebuilt as their own type from the copies.
+                return type.IsInstanceOfType(clonedList) ? clonedList : Activator.CreateInstance(type, clonedList);
             }
 
             // Default: fail for types we don't handle

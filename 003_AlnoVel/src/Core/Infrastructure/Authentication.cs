@@ -75,8 +75,8 @@ namespace AlnoVel.Core.Infrastructure
                 _log.AppendLine($"Error: An Unexpected error has occured.\n\n{exception.ToString()}");
             }
 
-            // A failure to start is logged rather than thrown. The caller still goes on to open
-            // the browser and wait.
+            // A failure to start is logged rather than thrown; the caller then returns false
+            // without opening the browser.
             return false;
         }
 
@@ -90,7 +90,7 @@ namespace AlnoVel.Core.Infrastructure
             var _authorizationCode = context.Request.QueryString["code"];
 
             // All three query values are needed to decrypt; if any is missing, null is returned
-            // and the client is left with no cookies.
+            // and the login fails.
             if (string.IsNullOrEmpty(vector) || string.IsNullOrEmpty(encrypted) || string.IsNullOrEmpty(_authorizationCode))
             {
                 _log.AppendLine("Error: Tokens not found!");
@@ -154,6 +154,8 @@ namespace AlnoVel.Core.Infrastructure
                 try
                 {
                     status = StartListener(redirectUrl);
+                    if (!status)
+                        break;
                     var source = new CancellationTokenSource();
                     // The timeout covers only the wait for the browser callback, and it applies to
                     // each attempt separately.
@@ -175,7 +177,11 @@ namespace AlnoVel.Core.Infrastructure
                     // OperationCanceledException, which is handled below.
                     var context = await _listener.GetContextAsync().AsCancellable(source.Token);
 
-                    client.Cookies = ExtractTokens(context);
+                    // A callback without tokens leaves the client as it was and fails the login.
+                    var cookies = ExtractTokens(context);
+                    status = cookies != null;
+                    if (status)
+                        client.Cookies = cookies;
 
                     _log.AppendLine("Redirecting...");
                     Redirect(context);
@@ -214,13 +220,14 @@ namespace AlnoVel.Core.Infrastructure
                 {
                     // The listener is released on every path, including retries and rethrows, so
                     // the next attempt can bind the same prefix.
-                    _listener.Stop();
+                    // A listener that failed to start is not stopped, since Stop would throw.
+                    if (_listener.IsListening)
+                        _listener.Stop();
                     _listener.Close();
                     _log.AppendLine("Listener Stopped!");
                 }
             }
-            // status only shows whether the listener started; it does not show whether tokens were
-            // obtained.
+            // status is true only when the listener started and the callback carried tokens.
             return status;
         }
         #endregion

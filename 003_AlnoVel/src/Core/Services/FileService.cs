@@ -69,11 +69,11 @@ namespace AlnoVel.Core.Services
             // If the version differs from what's saved on the new file, overwrite the performance asset .bim files with the new data
             if (vegetationRegistry.Version != Instance.ReadVegetationRegistryVersionToMetadataFile())
             {
-                // Writes the version before the assets; if writing an asset then throws, the
-                // metadata already matches and later saves skip the rewrite.
-                Instance.WriteVegetationRegistryVersion(vegetationRegistry.Version);
+                // Writes the version after the assets; if writing an asset throws, the metadata
+                // keeps the old version and the next save writes the assets again.
                 Instance.WritePlantsToDotbimFiles(vegetationRegistry.Plants);
                 Instance.WriteServerPlantsToDotbimFiles(vegetationRegistry.ServerPlants);
+                Instance.WriteVegetationRegistryVersion(vegetationRegistry.Version);
             }
         }
 

@@ -21,13 +21,16 @@ namespace AlnoVel.Core.Utility
             if (weightA == 0 || weightB == 0)
                 throw new ArgumentException("Weights cannot be 0.");
 
-            // Values are swapped so that V1 <= V2, but the weights are not. For (5, 2, weightA 3),
-            // V1=2, V2=5 and W1=3.
+            // Values are swapped so that V1 <= V2, and their weights with them. For (5, 2,
+            // weightA 3), V1=2, V2=5 and W2=3.
             if (valueA > valueB)
             {
                 var t = valueA;
                 valueA = valueB;
                 valueB = t;
+                t = weightA;
+                weightA = weightB;
+                weightB = t;
             }
 
             V1 = valueA;
