@@ -1,8 +1,10 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using AlnoVel.Core.Elements;
 using AlnoVel.Core.Settings;
+using AlnoVel.Core.Visualization;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -46,6 +48,34 @@ namespace AlnoVel.Tests.Core
             var may = TimeFrame.ByMonth(MonthFilter.May, HourBlockFilter.Evening);
             Assert.Equal(MonthFilter.May, may.ExtractMonthFilter());
             Assert.Equal(22, may.EndTime.Hour);
+        }
+
+        [Fact]
+        public void SouthernSeasonIsKeptThroughJson()
+        {
+            var summer = TimeFrame.BySeason(HemisphereFilter.South, SeasonFilter.Summer, HourBlockFilter.Noon);
+
+            var loaded = JsonConvert.DeserializeObject<TimeFrame>(JsonConvert.SerializeObject(summer));
+
+            Assert.Equal(SeasonFilter.Summer, loaded.ExtractSeasonFilter());
+        }
+
+        [Fact]
+        public void WindComfortCriteriaAreLookedUpByTheirWireNames()
+        {
+            foreach (var pair in Mappings.WindComfortCriteriaMap)
+                Assert.Equal("\"" + pair.Key + "\"", JsonConvert.SerializeObject(pair.Value));
+        }
+
+        [Fact]
+        public void OverrideWithoutColoursKeepsTheColours()
+        {
+            var settings = new BaseVisualConfiguration { Steps = new[] { "0", "1" }, Colors = new[] { Color.Red } };
+
+            settings.Update(new BaseVisualConfiguration { Steps = new[] { "26", "46" } });
+
+            Assert.Equal(new[] { "26", "46" }, settings.Steps);
+            Assert.Equal(Color.Red.ToArgb(), Assert.Single(settings.Colors).ToArgb());
         }
     }
 }

@@ -1,5 +1,6 @@
 using AlnoVel.Core.Settings;
 using Newtonsoft.Json;
+using System.ComponentModel;
 using System.Linq;
 
 namespace AlnoVel.Core.Elements
@@ -17,9 +18,10 @@ namespace AlnoVel.Core.Elements
     public TimeDate EndTime { get; set; }
 
     /// <summary>
-    /// Only BySeason sets this. ByMonth and deserialized instances keep North, so season extraction
-    /// for them uses the northern table.
+    /// Only BySeason sets this, and it is saved only when it is not North. ByMonth and instances
+    /// read without it keep North, so season extraction for them uses the northern table.
     /// </summary>
+    [JsonProperty("hemisphere", DefaultValueHandling = DefaultValueHandling.Ignore), DefaultValue(HemisphereFilter.North)]
     private HemisphereFilter _hemisphere = HemisphereFilter.North;
 
     #region Static Methods

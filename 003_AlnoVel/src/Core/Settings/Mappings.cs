@@ -19,8 +19,8 @@ namespace AlnoVel.Core.Settings
             {"lawson-1970", WindComfortCriteria.GeneralLawson },
             {"lawson-2001", WindComfortCriteria.Lawson2001 },
             {"davenport", WindComfortCriteria.Davenport },
-            {"nen8100-comfort", WindComfortCriteria.NEN8100Comfort },
-            {"nen8100-safety", WindComfortCriteria.NEN8100Safety }
+            {"nen-8100-comfort", WindComfortCriteria.NEN8100Comfort },
+            {"nen-8100-safety", WindComfortCriteria.NEN8100Safety }
         };
 
         /// <summary>

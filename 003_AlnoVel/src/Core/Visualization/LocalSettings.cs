@@ -70,10 +70,10 @@ public class BaseVisualConfiguration
     {
         get
         {
-            // Null or empty Colors serialize as an empty array, never as null; alpha is not
-            // written, so it is lost on a round trip.
+            // Null or empty Colors serialize as null, so an override without colours is skipped
+            // by Update; alpha is not written, so it is lost on a round trip.
             if (Colors == null || Colors.Length == 0)
-                return Array.Empty<int[]>();
+                return null;
 
             int[][] rgbValues = new int[Colors.Length][];
 
