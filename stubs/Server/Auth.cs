@@ -14,7 +14,7 @@ namespace StubServer
     {
         public static string Hex(int bytes) => Convert.ToHexString(RandomNumberGenerator.GetBytes(bytes)).ToLowerInvariant();
 
-        // The plug-in decodes the payload with plain base64 and no padding: the JSON is padded to 3n bytes.
+        // The JSON is padded to 3n bytes, so its base64 needs no padding, as a JWT segment has none.
         static string Segment(string json)
         {
             while (Encoding.UTF8.GetByteCount(json) % 3 != 0)

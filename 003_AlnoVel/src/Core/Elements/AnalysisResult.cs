@@ -313,8 +313,8 @@ namespace AlnoVel.Core.Elements
             {
                 // Steps[0] and Steps[1] are parsed as the configured lower and upper bounds; data
                 // outside them widens the range, it never narrows it.
-                minResult = double.Parse(VisualConfiguration.Steps[0]);
-                maxResult = double.Parse(VisualConfiguration.Steps[1]);
+                minResult = double.Parse(VisualConfiguration.Steps[0], System.Globalization.CultureInfo.InvariantCulture);
+                maxResult = double.Parse(VisualConfiguration.Steps[1], System.Globalization.CultureInfo.InvariantCulture);
             }
 
             for (int x = 0; x < Size.X; x++)

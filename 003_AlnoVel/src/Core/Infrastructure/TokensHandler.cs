@@ -195,13 +195,13 @@ namespace AlnoVel.Core.Infrastructure
 
         /// <summary>
         /// Reads the JWT payload, the second dot-separated segment. It is Base64url-encoded without
-        /// padding, hence padding: true. No signature is checked.
+        /// padding, hence the alphabet conversion and padding: true. No signature is checked.
         /// </summary>
         public static (string, string) GetSessionInfo(BaseClient client)
         {
             if (ReadTokensFromFile(client))
             {
-                var tokenInfo = client.AccessToken.Split('.')[1];
+                var tokenInfo = client.AccessToken.Split('.')[1].Replace('-', '+').Replace('_', '/');
                 var data = JObject.Parse(DataCompression.DecodeFromBase64(tokenInfo, padding: true));
                 return (data["cognito:username"].ToString(), data["email"].ToString());
             }
