@@ -31,11 +31,7 @@ namespace AlnoVel.Tests.Canvas
         /// <summary>Starts the service stand-in on a seed file other than stubs/Server/seed.json.</summary>
         protected ServiceFixture(string seed)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
+            int port = FreePort();
             var stubs = Path.Combine(Root, "stubs");
             _server = Process.Start(new ProcessStartInfo("dotnet", $"\"{stubs}/Server/bin/Debug/net10.0/Server.dll\" {port} \"{seed ?? stubs + "/Server/seed.json"}\"")
             {
@@ -86,6 +82,15 @@ namespace AlnoVel.Tests.Canvas
         {
             int start = output.LastIndexOf("\n> " + command + "\n") + 3, end = output.IndexOf("\n> ", start);
             return output.Substring(start, (end < 0 ? output.Length : end) - start);
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         public static string NewConfigHome() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "alnovel-" + Guid.NewGuid())).FullName;

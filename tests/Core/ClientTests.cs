@@ -42,7 +42,7 @@ namespace AlnoVel.Tests.Core
         readonly Dictionary<string, string> saved = Variables.ToDictionary(v => v, Environment.GetEnvironmentVariable);
         readonly HttpListener service = new HttpListener();
         readonly string config = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "alnovel-" + Guid.NewGuid())).FullName;
-        readonly string uri = $"http://127.0.0.1:{FreePort()}";
+        readonly string uri = $"http://127.0.0.1:{Canvas.ServiceFixture.FreePort()}";
         Func<HttpListenerRequest, string, Task<(int, string)>> Reply = (request, body) => Task.FromResult((200, "{}"));
 
         public ClientTests()
@@ -78,15 +78,6 @@ namespace AlnoVel.Tests.Core
             Directory.Delete(config, true);
             foreach (var pair in saved)
                 Environment.SetEnvironmentVariable(pair.Key, pair.Value);
-        }
-
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         /// <summary>A signed-in client whose id token is a JWT with base64url segments, as issued.</summary>
@@ -130,7 +121,7 @@ namespace AlnoVel.Tests.Core
             Reply = (request, body) => Task.FromResult(request.Url.AbsolutePath == "/login" ? (302, request.QueryString["redirectUrl"] + "?code=abc") : (200, "{}"));
             var client = new TestClient();
 
-            Assert.False(Authentication.AuthenticateAsync(client, $"http://localhost:{FreePort()}/", maxRetry: 1, timeout: 20000).Result);
+            Assert.False(Authentication.AuthenticateAsync(client, $"http://localhost:{Canvas.ServiceFixture.FreePort()}/", maxRetry: 1, timeout: 20000).Result);
             Assert.False(client.IsAuthenticated());
         }
 
