@@ -170,7 +170,7 @@ namespace AlnoVel.Grasshopper
 
                     foreach (var container in Value.Geometries)
                     {
-                        var mesh = container.Value.Test();
+                        var mesh = container.Value.GeometryContainerToRhinoMesh();
                         // Null or invalid meshes are skipped, so the cache can hold fewer meshes
                         // than there are project geometries.
                         if (mesh != null && mesh.IsValid)

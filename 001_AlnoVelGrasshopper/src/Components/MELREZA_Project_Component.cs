@@ -135,7 +135,7 @@ namespace AlnoVel.Grasshopper.Components
                 _loadedProjectId = Guid.Parse(projectId);
                 _loadedProjectGeometry = new List<Mesh>();
                 foreach (var g in _loadedProject.Geometries) {
-                    var m = Converters.Test(g.Value);
+                    var m = Converters.GeometryContainerToRhinoMesh(g.Value);
                     // Coplanar faces are merged with a 0.001 tolerance before the mesh is stored.
                     m.MergeAllCoplanarFaces(0.001);
                     _loadedProjectGeometry.Add(m);
@@ -172,7 +172,7 @@ namespace AlnoVel.Grasshopper.Components
                 paramMesh = Helpers.AddParamMesh(this, 0, "Geometry List", "Geometry List", "List of geometries in project", 25f);
                 paramMesh.IconDisplayMode = GH_IconDisplayMode.name;
                 paramMesh.MutableNickName = false;
-                var s = _loadedProject.Geometries.Values.Select((d) => new GH_Mesh(Converters.Test(d)));
+                var s = _loadedProject.Geometries.Values.Select((d) => new GH_Mesh(Converters.GeometryContainerToRhinoMesh(d)));
 
                 paramMesh.PersistentData.AppendRange(s);
                 paramMesh.ExpireSolution(false);

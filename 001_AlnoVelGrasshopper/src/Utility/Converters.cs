@@ -13,7 +13,7 @@ namespace AlnoVel.Grasshopper.Utility
   {
     #region General
 
-    public static Mesh Test(GeometryContainer dotBimMesh)
+    public static Mesh GeometryContainerToRhinoMesh(GeometryContainer dotBimMesh)
     {
       Mesh mesh = new Mesh();
 
