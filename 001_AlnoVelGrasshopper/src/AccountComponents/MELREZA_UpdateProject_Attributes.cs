@@ -85,14 +85,14 @@ namespace AlnoVel.Grasshopper.AccountComponents
                 if (_updateButtonBounds.Contains(e.CanvasLocation) && _isUpdateButtonPressed)
                 {
                     var owner = base.Owner;
-                    if (owner is MELREZA_UpdateProject_Component runSimulationComponent)
+                    if (owner is MELREZA_UpdateProject_Component updateProjectComponent)
                     {
                         // Sets the owner's flag and expires it on the UI thread, so the next solve
                         // runs the update.
                         RhinoApp.InvokeOnUiThread(new Action(() =>
                         {
-                            runSimulationComponent._updateButtonPressed = true;
-                            runSimulationComponent.ExpireSolution(true);
+                            updateProjectComponent._updateButtonPressed = true;
+                            updateProjectComponent.ExpireSolution(true);
                             _isUpdateButtonPressed = false;
                             sender.Refresh();
                         }));

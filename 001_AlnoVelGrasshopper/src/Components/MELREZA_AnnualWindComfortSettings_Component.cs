@@ -42,8 +42,8 @@ namespace AlnoVel.Grasshopper.Components
         /// </summary>
         private void EnsureValueList_Category()
         {
-            var valueList = Helpers.InputSourcesAreAValid(this, 1, 1, typeof(global::Grasshopper.Kernel.Special.GH_ValueList));
-            if (!valueList)
+            var hasValueList = Helpers.InputSourcesAreAValid(this, 1, 1, typeof(global::Grasshopper.Kernel.Special.GH_ValueList));
+            if (!hasValueList)
             {
                 var list = Helpers.AddValueList(this, 1, "Category", "Category", "Select Category", 250);
                 var values = new Dictionary<string, string>
@@ -62,8 +62,8 @@ namespace AlnoVel.Grasshopper.Components
         }
         private void EnsureValueList_Directions()
         {
-            var valueList = Helpers.InputSourcesAreAValid(this, 2, 1, typeof(global::Grasshopper.Kernel.Special.GH_ValueList));
-            if (!valueList)
+            var hasValueList = Helpers.InputSourcesAreAValid(this, 2, 1, typeof(global::Grasshopper.Kernel.Special.GH_ValueList));
+            if (!hasValueList)
             {
                 var list = Helpers.AddValueList(this, 2, "Directions", "Directions", "Select Directions", 250);
                 var values = new Dictionary<string, string>

@@ -125,7 +125,7 @@ namespace AlnoVel.Grasshopper.Components
                     }).GetAwaiter().GetResult();
                     // Recomputes 5 ms later so the next solution takes the logged-in path and
                     // outputs projects.
-                    OnPingDocument().ScheduleSolution(5, delegate (GH_Document Action) { ExpireSolution(true); });
+                    OnPingDocument().ScheduleSolution(5, delegate (GH_Document doc) { ExpireSolution(true); });
                 }
                 catch (Exception ex) {
                     Dialogs.ShowMessage(ex.Message, "AlnoVel Error");

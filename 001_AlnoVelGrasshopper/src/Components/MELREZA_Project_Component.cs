@@ -53,18 +53,18 @@ namespace AlnoVel.Grasshopper.Components
             // A project value list is attached to input 0 only when no valid one is connected, so
             // an existing list is not duplicated on each solution.
             if (!Helpers.InputSourcesAreAValid(this, 0, 1, typeof(GH_ValueList))) {
-                var p = Helpers.AddValueList(this, 0, "Projects", "Projects", "Select one Project", 150f);
+                var valueList = Helpers.AddValueList(this, 0, "Projects", "Projects", "Select one Project", 150f);
                 var (names, ids) = client.CurrentUser.GetProjectIdentifiers(false);
-                Helpers.UpdateValueList(p, names, ids);
+                Helpers.UpdateValueList(valueList, names, ids);
                 // refresh the value list once the running solution has ended
-                OnPingDocument().ScheduleSolution(5, _callback => p.ExpireSolution(false));
+                OnPingDocument().ScheduleSolution(5, _callback => valueList.ExpireSolution(false));
             }
         }
 
         private void DeleteValueList() {
             if (Params.Input[1].SourceCount > 0) {
-                var obj = Params.Input[0].Sources[0].Attributes.GetTopLevel.DocObject;
-                OnPingDocument().RemoveObject(obj, false);
+                var sourceObject = Params.Input[0].Sources[0].Attributes.GetTopLevel.DocObject;
+                OnPingDocument().RemoveObject(sourceObject, false);
             }
         }
 
@@ -134,13 +134,13 @@ namespace AlnoVel.Grasshopper.Components
                 Message = Client.Instance.CurrentProject.Name;
                 _loadedProjectId = Guid.Parse(projectId);
                 _loadedProjectGeometry = new List<Mesh>();
-                foreach (var g in _loadedProject.Geometries) {
-                    var m = Converters.GeometryContainerToRhinoMesh(g.Value);
+                foreach (var geometry in _loadedProject.Geometries) {
+                    var mesh = Converters.GeometryContainerToRhinoMesh(geometry.Value);
                     // Coplanar faces are merged with a 0.001 tolerance before the mesh is stored.
-                    m.MergeAllCoplanarFaces(0.001);
-                    _loadedProjectGeometry.Add(m);
+                    mesh.MergeAllCoplanarFaces(0.001);
+                    _loadedProjectGeometry.Add(mesh);
                     // The clipping box grows to cover each mesh so the preview is not clipped.
-                    ClippingBox.Union(m.GetBoundingBox(false));
+                    ClippingBox.Union(mesh.GetBoundingBox(false));
                 }
                 if (_loadedProject != null) {
                     GenerateParamComponents();
@@ -172,9 +172,9 @@ namespace AlnoVel.Grasshopper.Components
                 paramMesh = Helpers.AddParamMesh(this, 0, "Geometry List", "Geometry List", "List of geometries in project", 25f);
                 paramMesh.IconDisplayMode = GH_IconDisplayMode.name;
                 paramMesh.MutableNickName = false;
-                var s = _loadedProject.Geometries.Values.Select((d) => new GH_Mesh(Converters.GeometryContainerToRhinoMesh(d)));
+                var meshes = _loadedProject.Geometries.Values.Select((d) => new GH_Mesh(Converters.GeometryContainerToRhinoMesh(d)));
 
-                paramMesh.PersistentData.AppendRange(s);
+                paramMesh.PersistentData.AppendRange(meshes);
                 paramMesh.ExpireSolution(false);
             }
 
