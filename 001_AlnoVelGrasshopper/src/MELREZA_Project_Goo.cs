@@ -29,8 +29,7 @@ namespace AlnoVel.Grasshopper
             {
                 if (Value != null)
                 {
-                    var bbox = Value.GetBoundaryRectangle().BoundingBox;
-                    return bbox;
+                    return Value.GetBoundaryRectangle().BoundingBox;
                 }
                 else
                 {

@@ -84,8 +84,7 @@ namespace AlnoVel.Grasshopper.AccountComponents
                 // release elsewhere leaves the grey state in place.
                 if (_updateButtonBounds.Contains(e.CanvasLocation) && _isUpdateButtonPressed)
                 {
-                    var owner = base.Owner;
-                    if (owner is MELREZA_UpdateProject_Component updateProjectComponent)
+                    if (Owner is MELREZA_UpdateProject_Component updateProjectComponent)
                     {
                         // Sets the owner's flag and expires it on the UI thread, so the next solve
                         // runs the update.

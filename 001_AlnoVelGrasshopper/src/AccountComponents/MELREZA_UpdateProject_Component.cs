@@ -287,7 +287,7 @@ namespace AlnoVel.Grasshopper.AccountComponents
                 {
                     RhinoApp.InvokeOnUiThread(new Action(() => 
                     {
-                        Dialogs.ShowMessage(ex.Message.ToString(), "Create Snapshot Error");
+                        Dialogs.ShowMessage(ex.Message, "Create Snapshot Error");
                     }));
                 }
                 

@@ -499,8 +499,7 @@ namespace AlnoVel.Grasshopper.Components
             // Runs only when the press started on the button and the release is also over it.
             if (e.Button == System.Windows.Forms.MouseButtons.Left && _buttonBounds.Contains(e.CanvasLocation) && _isPressed)
             {
-                var owner = base.Owner;
-                if (owner is MELREZA_RunSimulations_AsyncComponent runSimulationComponentAsync)
+                if (Owner is MELREZA_RunSimulations_AsyncComponent runSimulationComponentAsync)
                 {
                     // Sets the flag and expires on the UI thread so the next solution sees the
                     // press.
@@ -514,8 +513,7 @@ namespace AlnoVel.Grasshopper.Components
                 }
                 else
                 {
-                    owner = base.Owner;
-                    if (owner is MELREZA_RunSimulations_Component runSimulationComponent)
+                    if (Owner is MELREZA_RunSimulations_Component runSimulationComponent)
                     {
                         RhinoApp.InvokeOnUiThread(new Action(() =>
                         {
