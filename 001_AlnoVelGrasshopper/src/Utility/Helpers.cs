@@ -162,7 +162,7 @@ namespace AlnoVel.Grasshopper.Utility
       var pivot = component.Attributes.Pivot;
       param.Attributes.Pivot = new PointF(
         component.Attributes.Bounds.Width + pivot.X + xOffset,
-        pivot.Y - -21 * (1 + paramIndex));
+        pivot.Y + 21 * (1 + paramIndex));
 
       return param;
     }
@@ -182,7 +182,7 @@ namespace AlnoVel.Grasshopper.Utility
       var pivot = component.Attributes.Pivot;
       param.Attributes.Pivot = new PointF(
         component.Attributes.Bounds.Width + pivot.X + xOffset,
-        pivot.Y - -41 * (1 + paramIndex));
+        pivot.Y + 41 * (1 + paramIndex));
 
       return param;
     }
