@@ -82,7 +82,7 @@ namespace AlnoVel.Grasshopper.Utility
 
           // Six vertices per cell, three for each of the two triangles, each need a colour so
           // colours stay aligned with vertices.
-          for (int row = 0; row < 6; row++)
+          for (int k = 0; k < 6; k++)
           {
             mesh.VertexColors.Add(colors[gridColorIndex]);
           }
@@ -163,7 +163,7 @@ namespace AlnoVel.Grasshopper.Utility
           vertexIndexD = mesh.Vertices.Add(point0X, point0Y + cellHeight, 0);
           mesh.Faces.AddFace(vertexIndexA, vertexIndexB, vertexIndexC, vertexIndexD);
 
-          for (int row = 0; row < 4; row++)
+          for (int k = 0; k < 4; k++)
           {
             mesh.VertexColors.Add(colors[gridColorIndex]);
           }
