@@ -13,7 +13,7 @@ namespace AlnoVel.RhinoShared
         /// Coordinates are flat x,y,z triples, so a length of 9 gives 3 vertices. The length is
         /// assumed to be a multiple of 3.
         /// </summary>
-        public static Mesh Test(GeometryContainer dotBimMesh)
+        public static Mesh GeometryContainerToRhinoMesh(GeometryContainer dotBimMesh)
         {
             Mesh rhinoMesh = new Mesh();
 
