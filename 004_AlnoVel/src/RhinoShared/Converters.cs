@@ -73,26 +73,26 @@ namespace AlnoVel.RhinoShared
         /// </summary>
         public static dotbim.Mesh RhinoMeshToDotBimMesh(Rhino.Geometry.Mesh mesh, int precision = 3)
         {
-            dotbim.Mesh rhinoMesh = new dotbim.Mesh();
+            dotbim.Mesh dotBimMesh = new dotbim.Mesh();
 
             #region populate vertices
-            rhinoMesh.Coordinates = new List<double>();
+            dotBimMesh.Coordinates = new List<double>();
 
             foreach (Point3f vertice in mesh.Vertices)
             {
-                rhinoMesh.Coordinates.AddRange(new List<double>{ System.Math.Round(vertice.X, precision), System.Math.Round(vertice.Y, precision), System.Math.Round(vertice.Z, precision) });
+                dotBimMesh.Coordinates.AddRange(new List<double>{ System.Math.Round(vertice.X, precision), System.Math.Round(vertice.Y, precision), System.Math.Round(vertice.Z, precision) });
             }
             #endregion
             #region populate indices
-            rhinoMesh.Indices = new List<int>();
+            dotBimMesh.Indices = new List<int>();
 
             for (int i = 0; i < mesh.Faces.Count; i++)
             {
                 MeshFace face = mesh.Faces[i];
-                rhinoMesh.Indices.AddRange(new List<int>{face.A, face.B, face.C});
+                dotBimMesh.Indices.AddRange(new List<int>{face.A, face.B, face.C});
             }
             #endregion
-            return rhinoMesh;
+            return dotBimMesh;
         }
     }
 }

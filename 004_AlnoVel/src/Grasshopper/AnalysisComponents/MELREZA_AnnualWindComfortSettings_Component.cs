@@ -53,8 +53,8 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
         /// </summary>
         private void EnsureValueList_Directions()
         {
-            bool categoryInputSourcesAreValid = Helpers.InputSourcesAreAValid(this, 2, 1, typeof(GH_ValueList));
-            if (!categoryInputSourcesAreValid)
+            bool directionsInputSourcesAreValid = Helpers.InputSourcesAreAValid(this, 2, 1, typeof(GH_ValueList));
+            if (!directionsInputSourcesAreValid)
             {
                 GH_ValueList directionsListComponent = Helpers.AddValueList(this, 2, "Directions", "Directions", "Select Directions", 250f);
                 Dictionary<string, string> directions = new Dictionary<string, string>
