@@ -18,8 +18,7 @@ namespace AlnoVel.RhinoShared
 
             for (int i = 0; i < count; i++)
             {
-                System.Drawing.Color color = System.Drawing.Color.FromArgb(rnd.Next(256), rnd.Next(256), rnd.Next(256));
-                colors[i] = color;
+                colors[i] = System.Drawing.Color.FromArgb(rnd.Next(256), rnd.Next(256), rnd.Next(256));
             }
             return colors;
         }

@@ -122,7 +122,7 @@ namespace AlnoVel.Grasshopper.Components
             if (side == GH_ParameterSide.Output && CurrentProject != null && !CurrentProject.IsPlaceholder && index <= CurrentProject.Analyses.Count)
             {
                 var analysis = CurrentProject.Analyses.Values.ToList()[index];
-                Param_String param_analysisResponse = new Param_String
+                return new Param_String
                 {
                     Name = analysis.DisplayName,
                     NickName = analysis.DisplayName,
@@ -130,8 +130,6 @@ namespace AlnoVel.Grasshopper.Components
                     MutableNickName = false,
                     Access = GH_ParamAccess.item
                 };
-
-                return param_analysisResponse;
             }
 
             return null;
@@ -382,7 +380,7 @@ namespace AlnoVel.Grasshopper.Components
                                             AnalysisResponses[parameterIndex] = responseData;
                                             ExpireOutputFlags[parameterIndex] = true;
 
-                                            OnPingDocument().ScheduleSolution(5, new GH_Document.GH_ScheduleDelegate(Callback));
+                                            OnPingDocument().ScheduleSolution(5, Callback);
                                         };
 
                                         RhinoApp.InvokeOnUiThread(action);
