@@ -27,13 +27,13 @@ internal class LoginComponentAttributes : GH_ComponentAttributes
     protected override void Layout()
     {
       base.Layout();
-      var pivot = GH_Convert.ToRectangle(Bounds);
-      pivot.Height += 30;
-      var primaryRect = pivot;
+      var componentBounds = GH_Convert.ToRectangle(Bounds);
+      componentBounds.Height += 30;
+      var primaryRect = componentBounds;
       primaryRect.Y = primaryRect.Bottom - 30;
       primaryRect.Height = 30;
       primaryRect.Inflate(-5, -5);
-      Bounds = pivot;
+      Bounds = componentBounds;
       primaryButtonBounds = primaryRect;
     }
     

@@ -37,23 +37,23 @@ public class LoginComponentPublishProxy : RcpDocumentObjectItem<LoginComponent>
         var pen = new Pen(RcpItem.ErrorHint, 2f);
         G.DrawRectangle(pen, bounds);
         pen.Dispose();
-        var solidBrush = new SolidBrush(RcpItem.ErrorHint);
-        G.DrawString("Button missing", GH_FontServer.StandardBold, solidBrush, TextBounds,
+        var textBrush = new SolidBrush(RcpItem.ErrorHint);
+        G.DrawString("Button missing", GH_FontServer.StandardBold, textBrush, TextBounds,
           GH_TextRenderingConstants.NearCenter);
-        solidBrush.Dispose();
+        textBrush.Dispose();
       }
       else
       {
-        var solidBrush1 = new SolidBrush(RcpItem.NormalFill);
-        G.FillRectangle(solidBrush1, ClientBounds);
-        solidBrush1.Dispose();
+        var fillBrush = new SolidBrush(RcpItem.NormalFill);
+        G.FillRectangle(fillBrush, ClientBounds);
+        fillBrush.Dispose();
         var pen = new Pen(RcpItem.NormalEdge, 2f);
         G.DrawRectangle(pen, ClientBounds);
         pen.Dispose();
-        var solidBrush2 = new SolidBrush(RcpItem.NormalEdge);
-        G.DrawString(Owner.NickName, GH_FontServer.StandardBold, solidBrush2, TextBounds,
+        var textBrush = new SolidBrush(RcpItem.NormalEdge);
+        G.DrawString(Owner.NickName, GH_FontServer.StandardBold, textBrush, TextBounds,
           GH_TextRenderingConstants.NearCenter);
-        solidBrush2.Dispose();
+        textBrush.Dispose();
       }
 
       // Once drawing is done, high-quality smoothing is restored for later drawing on this
