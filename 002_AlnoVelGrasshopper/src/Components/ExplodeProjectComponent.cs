@@ -80,11 +80,11 @@ public class ExplodeProjectComponent : GH_Component
         var meshes = new List<GH_Mesh>();
         foreach(var building in project.GeometryCollection.Values)
         {
-            var ghMesh = building.ToRhinoMesh();
+            var buildingMesh = building.ToRhinoMesh();
             // Every vertex gets the same colour, so the array length must equal the vertex count
             // of that mesh.
-            ghMesh.VertexColors.SetColors(Enumerable.Repeat(defaultVertexColor, ghMesh.Vertices.Count).ToArray());
-            meshes.Add(new GH_Mesh(ghMesh));
+            buildingMesh.VertexColors.SetColors(Enumerable.Repeat(defaultVertexColor, buildingMesh.Vertices.Count).ToArray());
+            meshes.Add(new GH_Mesh(buildingMesh));
         }
         DA.SetDataList(1, meshes);
         // Vegetation

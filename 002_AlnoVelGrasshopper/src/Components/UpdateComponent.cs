@@ -109,7 +109,7 @@ namespace AlnoVel.Grasshopper.Components
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            var geojson = string.Empty;
+            var projectId = string.Empty;
 
             // Clear before reading so inputs removed since the last solve are not pushed again.
             newAnalyses.Clear();
@@ -128,11 +128,11 @@ namespace AlnoVel.Grasshopper.Components
                     return;
                 }
 
-                if (DA.GetData(0, ref geojson))
+                if (DA.GetData(0, ref projectId))
                 {
                     // The wired id must equal the loaded project's UUID text. Otherwise nothing is
                     // output or pushed, so data cannot go to a project other than the one named.
-                    if (GrasshopperClient.Instance.ActiveProject.UUID.ToString() != geojson)
+                    if (GrasshopperClient.Instance.ActiveProject.UUID.ToString() != projectId)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Project has changed.");
                         return;
@@ -310,9 +310,9 @@ namespace AlnoVel.Grasshopper.Components
                         // reload.
                         if(currentProject.Vegetation != null)
                         {
-                            var p = newVegetation.Select(v => v.Value);
+                            var plants = newVegetation.Select(v => v.Value);
 
-                            await VegetationService.Instance.UpdateCollectionAsync(p, currentProject);
+                            await VegetationService.Instance.UpdateCollectionAsync(plants, currentProject);
 
                             reloadProject = true;
                         }
