@@ -82,7 +82,7 @@ namespace AlnoVel.Grasshopper.Components
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            bool elevate = true;
+            bool projectToXY = true;
             var boundingBox = GrasshopperClient.Instance.ActiveProject.Box;
             // GeoJSON.Net's Position takes latitude first, so the box's second column of its first
             // row is used as latitude and the first column as longitude; swapping them moves every
@@ -111,11 +111,11 @@ namespace AlnoVel.Grasshopper.Components
             // material on this run.
             if (brepList.Count > 0)
             {
-                // All five material blocks share the same origin, tolerances and elevate flag, so
-                // surfaces from different materials stay placed consistently relative to each
+                // All five material blocks share the same origin, tolerances and projectToXY flag,
+                // so surfaces from different materials stay placed consistently relative to each
                 // other.
                 var features =
-                    PolygonExtensions.ToPolygons(brepList, projectOrigin, tolerance, angleTolerance, elevate)
+                    PolygonExtensions.ToPolygons(brepList, projectOrigin, tolerance, angleTolerance, projectToXY)
                     .ToGeoJSONFeatures();
                 collection.Add("asphalt", features);
             }
@@ -125,7 +125,7 @@ namespace AlnoVel.Grasshopper.Components
             if (brepList.Count > 0)
             {
                 var features =
-                    PolygonExtensions.ToPolygons(brepList, projectOrigin, tolerance, angleTolerance, elevate)
+                    PolygonExtensions.ToPolygons(brepList, projectOrigin, tolerance, angleTolerance, projectToXY)
                     .ToGeoJSONFeatures();
                 collection.Add("concrete", features);
             }
@@ -135,7 +135,7 @@ namespace AlnoVel.Grasshopper.Components
             if (brepList.Count > 0)
             {
                 var features =
-                    PolygonExtensions.ToPolygons(brepList, projectOrigin, tolerance, angleTolerance, elevate)
+                    PolygonExtensions.ToPolygons(brepList, projectOrigin, tolerance, angleTolerance, projectToXY)
                     .ToGeoJSONFeatures();
                 collection.Add("soil", features);
             }
@@ -145,7 +145,7 @@ namespace AlnoVel.Grasshopper.Components
             if (brepList.Count > 0)
             {
                 var features =
-                    PolygonExtensions.ToPolygons(brepList, projectOrigin, tolerance, angleTolerance, elevate)
+                    PolygonExtensions.ToPolygons(brepList, projectOrigin, tolerance, angleTolerance, projectToXY)
                     .ToGeoJSONFeatures();
                 collection.Add("vegetation", features);
             }
@@ -155,7 +155,7 @@ namespace AlnoVel.Grasshopper.Components
             if (brepList.Count > 0)
             {
                 var features =
-                    PolygonExtensions.ToPolygons(brepList, projectOrigin, tolerance, angleTolerance, elevate)
+                    PolygonExtensions.ToPolygons(brepList, projectOrigin, tolerance, angleTolerance, projectToXY)
                     .ToGeoJSONFeatures();
                 collection.Add("water", features);
             }
