@@ -237,9 +237,7 @@ namespace AlnoVel.Grasshopper.Components
                 // box corner, as in DeconstructGroundMaterials, so they share the buildings' frame.
                 var polygonGroups = project.GroundMaterials.GetPolygons(kvp.Key, new GeoJSON.Net.Geometry.Position(project.Box[0, 1], project.Box[0, 0]));
                 var materialColor = GrasshopperClient.Instance.GroundMaterialRegistry.Get(kvp.Key).DiffuseColor.ToRGBA();
-                // The ARGB values are cast straight to int, so the registry colour channels must
-                // already lie in 0 to 255 or Color.FromArgb throws.
-                var systemColor = Color.FromArgb((int)materialColor.A, (int)materialColor.R, (int)materialColor.G, (int)materialColor.B);
+                var systemColor = Color.FromArgb(materialColor.A, materialColor.R, materialColor.G, materialColor.B);
 
                 foreach (var polygonGroup in polygonGroups)
                 {
