@@ -30,7 +30,6 @@ namespace AlnoVel.Grasshopper.Extensions
 
             doc.AddObject(valueList, false, doc.ObjectCount + 1);
 
-            var compPivot = component.Attributes.Pivot;
             // Offsets from the input grip by the list's UI-scaled width plus xOffset, and by its
             // scaled height plus yOffset.
             valueList.Attributes.Pivot = new System.Drawing.PointF(
