@@ -40,8 +40,7 @@ namespace AlnoVel.Grasshopper.SimulationComponents
         {
             get
             {
-                var i = Core.Assets.GetImage(Core.Assets.NamedAssets.RunSimulationIcon24);
-                return i;
+                return Core.Assets.GetImage(Core.Assets.NamedAssets.RunSimulationIcon24);
             }
         }
 
@@ -54,7 +53,7 @@ namespace AlnoVel.Grasshopper.SimulationComponents
         /// The output sockets match the current analyses only when their counts are equal; a null
         /// list gives false.
         /// </summary>
-        public bool IsIOReady => ((CurrentAnalysisList?.Count == Params.Output.Count));
+        public bool IsIOReady => CurrentAnalysisList?.Count == Params.Output.Count;
         public int OutputCount
         {
             get
@@ -91,7 +90,7 @@ namespace AlnoVel.Grasshopper.SimulationComponents
                 var analysis = CurrentAnalysisList[index];
                 if (analysis != null)
                 {
-                    Param_GenericObject param = new Param_GenericObject
+                    return new Param_GenericObject
                     {
                         Name = analysis.DisplayName,
                         NickName = analysis.DisplayName,
@@ -99,7 +98,6 @@ namespace AlnoVel.Grasshopper.SimulationComponents
                         MutableNickName = false,
                         Access = GH_ParamAccess.item
                     };
-                    return param;
                 }
             }
 
@@ -282,8 +280,7 @@ namespace AlnoVel.Grasshopper.SimulationComponents
                                 try
                                 {
                                     var analysis = analysisList[parameterIndex];
-                                    ExecutionStatus analysisStatus = analysis.Status;
-                                    switch (analysisStatus)
+                                    switch (analysis.Status)
                                     {
                                         case ExecutionStatus.FAILED:
                                         case ExecutionStatus.NONE:

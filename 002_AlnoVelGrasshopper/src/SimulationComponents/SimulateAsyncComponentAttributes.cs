@@ -83,7 +83,6 @@ namespace AlnoVel.Grasshopper.SimulationComponents
             {
 
 
-                var test = Owner;
                 if (Owner is SimulateAsyncComponent runSimulationComponentAsync)
                 {
                     // The flag is set and the solution expired together, so the solve that follows

@@ -30,8 +30,7 @@ namespace AlnoVel.Grasshopper.SimulationComponents
         {
             get
             {
-                var i = Core.Assets.GetImage(Core.Assets.NamedAssets.RunSimulationIcon24);
-                return i;
+                return Core.Assets.GetImage(Core.Assets.NamedAssets.RunSimulationIcon24);
             }
         }
 

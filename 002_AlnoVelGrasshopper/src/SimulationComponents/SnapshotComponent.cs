@@ -151,8 +151,7 @@ namespace AlnoVel.Grasshopper.SimulationComponents
                 // Blocks the UI thread until the upload finishes; Task.Run keeps the awaited
                 // continuation off the UI context so the wait does not deadlock on it.
                 System.Threading.Tasks.Task.Run(async () => {
-                    var documentId = await GrasshopperClient.Instance.ActiveProject.CreateSnapshotAsync(snapshotName, snapshotDescription);
-                    snapshotId = documentId;
+                    snapshotId = await GrasshopperClient.Instance.ActiveProject.CreateSnapshotAsync(snapshotName, snapshotDescription);
                 }).GetAwaiter().GetResult();
 
                 MessageBox.Show("Snapshot created successfully!", "alnovel");
