@@ -263,7 +263,7 @@ namespace AlnoVel.Grasshopper.SimulationComponents
                         // publishes results rather than starting the runs again.
                         buttonPressed = false;
 
-                        List<Task> Tasks = new List<Task>();
+                        List<Task> tasks = new List<Task>();
                         // The runs report into the arrays of this press: outputs rebuilt meanwhile
                         // get new arrays and do not take results of the analyses run here.
                         var results = ProperResults;
@@ -275,7 +275,7 @@ namespace AlnoVel.Grasshopper.SimulationComponents
                             int taskId = i + 1;
                             int parameterIndex = i;
                             bool isRestoring = analysisList[i].Status == ExecutionStatus.COMPLETED;
-                            Task t1 = Task.Run(async () =>
+                            Task task = Task.Run(async () =>
                             {
                                 try
                                 {
@@ -323,7 +323,7 @@ namespace AlnoVel.Grasshopper.SimulationComponents
                                 }
                             }
                             );
-                            Tasks.Add(t1);
+                            tasks.Add(task);
 
                             // Runs right after Task.Run without waiting, so this line describes
                             // the start, not the outcome.

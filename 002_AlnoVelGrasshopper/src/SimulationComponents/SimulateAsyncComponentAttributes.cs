@@ -56,10 +56,10 @@ namespace AlnoVel.Grasshopper.SimulationComponents
 
         public override GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e)
         {
-            SimulateAsyncComponent AsyncComponent = Owner as SimulateAsyncComponent;
+            SimulateAsyncComponent asyncComponent = Owner as SimulateAsyncComponent;
             // While the component reports EXECUTING, clicks fall through to normal handling and
             // the button does nothing.
-            if (AsyncComponent != null && AsyncComponent.Status == ExecutionStatus.EXECUTING)
+            if (asyncComponent != null && asyncComponent.Status == ExecutionStatus.EXECUTING)
                 return base.RespondToMouseDown(sender, e);
             if (e.Button == MouseButtons.Left && _buttonBounds.Contains(e.CanvasLocation))
             {
@@ -75,8 +75,8 @@ namespace AlnoVel.Grasshopper.SimulationComponents
 
         public override GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e)
         {
-            SimulateAsyncComponent AsyncComponent = Owner as SimulateAsyncComponent;
-            if (AsyncComponent != null && AsyncComponent.Status == ExecutionStatus.EXECUTING)
+            SimulateAsyncComponent asyncComponent = Owner as SimulateAsyncComponent;
+            if (asyncComponent != null && asyncComponent.Status == ExecutionStatus.EXECUTING)
                 return base.RespondToMouseUp(sender, e);
             // A run starts only when a press that began on the button is also released on it.
             if (e.Button == MouseButtons.Left && _buttonBounds.Contains(e.CanvasLocation) && _isPressed)
