@@ -74,12 +74,11 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
             // The same season name maps to different months depending on the project's hemisphere,
             // so the hemisphere is read per solve.
             TimeFrame ctTimeFrame = TimeFrame.BySeason(hemisphere, seasonFilter, hourBlockFilter);
-            PedestrianWindComfort ctType = new PedestrianWindComfort(criteria_);
-            ctType.DisplayName = name;
-            ctType.TimeFrame = ctTimeFrame;
+            PedestrianWindComfort analysis = new PedestrianWindComfort(criteria_);
+            analysis.DisplayName = name;
+            analysis.TimeFrame = ctTimeFrame;
 
-            PedestrianWindComfort ctPedestrianWind = ctType;
-            DA.SetData(0, ctPedestrianWind);
+            DA.SetData(0, analysis);
         }
 
         /// <summary>

@@ -39,11 +39,10 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
             if (!DA.GetData(0, ref name))
                 return;
 
-            SkyViewFactor ctType = new SkyViewFactor();
-            ctType.DisplayName = name;
-            SkyViewFactor ctSkyViewFactor = ctType;
+            SkyViewFactor analysis = new SkyViewFactor();
+            analysis.DisplayName = name;
 
-            DA.SetData(0, ctSkyViewFactor);
+            DA.SetData(0, analysis);
         }
     }
 }

@@ -90,12 +90,11 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
             HourBlockFilter hourBlockFilter = (HourBlockFilter)Enum.Parse(typeof(HourBlockFilter), hoursCriteria);
             // ByMonth ignores hemisphere, unlike the season-based components.
             TimeFrame ctTimeFrame = TimeFrame.ByMonth(monthFilter, hourBlockFilter);
-            SolarRadiation ctType = new SolarRadiation();
-            ctType.DisplayName = name;
-            ctType.TimeFrame = ctTimeFrame;
-            SolarRadiation ctWindVelocity = ctType;
+            SolarRadiation analysis = new SolarRadiation();
+            analysis.DisplayName = name;
+            analysis.TimeFrame = ctTimeFrame;
 
-            DA.SetData(0, ctWindVelocity);
+            DA.SetData(0, analysis);
         }
     }
 }

@@ -100,12 +100,11 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
             // CustomRange passes the check above and reaches ByMonth, because only AllHours is
             // rejected.
             TimeFrame ctTimeFrame = TimeFrame.ByMonth(monthFilter, hourBlockFilter);
-            ThermalComfortIndex ctType = new ThermalComfortIndex();
-            ctType.DisplayName = name;
-            ctType.TimeFrame = ctTimeFrame;
-            ThermalComfortIndex ctThermalComfort = ctType;
+            ThermalComfortIndex analysis = new ThermalComfortIndex();
+            analysis.DisplayName = name;
+            analysis.TimeFrame = ctTimeFrame;
 
-            DA.SetData(0, ctThermalComfort);
+            DA.SetData(0, analysis);
         }
     }
 }

@@ -87,12 +87,11 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
             // BySeason receives the hemisphere read at solve time, which may differ from the
             // hemisphere used when the season list was built.
             TimeFrame ctTimeFrame = TimeFrame.BySeason(hemisphere, seasonFilter, hourBlockFilter);
-            ThermalComfortStatistics ctType = new ThermalComfortStatistics(type);
-            ctType.DisplayName = name;
-            ctType.TimeFrame = ctTimeFrame;
+            ThermalComfortStatistics analysis = new ThermalComfortStatistics(type);
+            analysis.DisplayName = name;
+            analysis.TimeFrame = ctTimeFrame;
 
-            ThermalComfortStatistics ctThermalComfort = ctType;
-            DA.SetData(0, ctThermalComfort);
+            DA.SetData(0, analysis);
         }
 
         /// <summary>
