@@ -60,7 +60,7 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
 
             // The criteria text must be a key of WindComfortCriteriaMap. A stale or hand-typed
             // value ends the solve with an error instead of throwing.
-            if (!Core.Settings.Mappings.WindComfortCriteriaMap.TryGetValue(criteria, out WindComfortCriteria criteria_))
+            if (!Core.Settings.Mappings.WindComfortCriteriaMap.TryGetValue(criteria, out WindComfortCriteria windComfortCriteria))
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Invalid Criteria selected. Delete the Value List component to refresh.");
                 return;
@@ -74,7 +74,7 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
             // The same season name maps to different months depending on the project's hemisphere,
             // so the hemisphere is read per solve.
             TimeFrame ctTimeFrame = TimeFrame.BySeason(hemisphere, seasonFilter, hourBlockFilter);
-            PedestrianWindComfort analysis = new PedestrianWindComfort(criteria_);
+            PedestrianWindComfort analysis = new PedestrianWindComfort(windComfortCriteria);
             analysis.DisplayName = name;
             analysis.TimeFrame = ctTimeFrame;
 
