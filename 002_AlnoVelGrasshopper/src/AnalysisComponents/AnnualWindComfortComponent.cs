@@ -94,7 +94,7 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
 
       // The criteria is passed on as the raw input text, not as any of the parsed enum values
       // above.
-      var analysis = new AnnualWindComfort(criteria, (int)directions)
+      var analysis = new AnnualWindComfort(criteria, directions)
       {
         DisplayName = name
       };
