@@ -83,7 +83,7 @@ namespace AlnoVel.Grasshopper.GroundMaterial
             var tol = Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
             var angTol = Rhino.RhinoDoc.ActiveDoc.ModelAngleToleranceRadians;
 
-            var newFeature = new GroundMaterialCollection();
+            var groundMaterials = new GroundMaterialCollection();
 
             var index = 0;
             var breps = new List<Rhino.Geometry.Brep>();
@@ -95,16 +95,16 @@ namespace AlnoVel.Grasshopper.GroundMaterial
                 // added empty.
                 if (breps.Count > 0)
                 {
-                    var polY_UV = breps.ToPolygons(zero, tol, angTol, isZeroBase);
-                    var features = polY_UV.ToGeoJSONFeatures();
+                    var polygons = breps.ToPolygons(zero, tol, angTol, isZeroBase);
+                    var features = polygons.ToGeoJSONFeatures();
                     // Keys are lower-cased display names.
-                    newFeature.Add(material.ToLower(), features);
+                    groundMaterials.Add(material.ToLower(), features);
                 }
 
                 index++;
             }
 
-            DA.SetData(0, newFeature);
+            DA.SetData(0, groundMaterials);
         }
     }
 }

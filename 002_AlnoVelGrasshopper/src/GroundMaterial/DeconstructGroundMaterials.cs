@@ -61,9 +61,9 @@ namespace AlnoVel.Grasshopper.GroundMaterial
                 return;
             }
 
-            GroundMaterialCollection feature = null;
+            GroundMaterialCollection collection = null;
             // No input means no outputs are set.
-            if (!DA.GetData(0, ref feature))
+            if (!DA.GetData(0, ref collection))
                 return;
 
             Message = isMesh ? "Mesh" : "Brep";
@@ -83,13 +83,13 @@ namespace AlnoVel.Grasshopper.GroundMaterial
                 idMap.Add(item.Value, item.Key);
             }
 
-            foreach (var id in feature.Elements)
+            foreach (var element in collection.Elements)
             {
                 var outputGeometries = new List<global::Grasshopper.Kernel.Types.IGH_GeometricGoo>();
-                var graphicsItem = client.GroundMaterialRegistry.Get(id.Key);
+                var graphicsItem = client.GroundMaterialRegistry.Get(element.Key);
                 // Throws KeyNotFoundException if the collection holds an id missing from the
                 // registry.
-                var name = map[id.Key];
+                var name = map[element.Key];
                 // Output slot comes from the material's position in the display-name order; names
                 // not in that list produce no output.
                 var index = ordered.IndexOf(name);
@@ -101,7 +101,7 @@ namespace AlnoVel.Grasshopper.GroundMaterial
                     // same place.
                     var zero = new GeoJSON.Net.Geometry.Position(box[0, 1], box[0, 0]);
 
-                    var polys = feature.GetPolygons(id.Key, zero);
+                    var polys = collection.GetPolygons(element.Key, zero);
                     var absTol = Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
                     var color = graphicsItem.DiffuseColor.ToRGBA();
                     var winColor = System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
