@@ -114,9 +114,8 @@ namespace AlnoVel.Grasshopper.GroundMaterial
                             if (isMesh)
                             {
                                 var meshes = polylines.ToFastRenderMeshes(absTol);
-                                foreach (var t in meshes)
+                                foreach (var mesh in meshes)
                                 {
-                                    var mesh = t;
                                     // Every vertex gets the material's diffuse colour so meshes
                                     // preview in material colours.
                                     mesh.VertexColors.SetColors(Enumerable.Repeat(winColor, mesh.Vertices.Count).ToArray());
