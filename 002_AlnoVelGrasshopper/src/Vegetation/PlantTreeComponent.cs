@@ -90,10 +90,10 @@ namespace AlnoVel.Grasshopper.Vegetation
                 var registry = GrasshopperClient.Instance.VegetationRegistry;
                 var plant = registry.GetPlant(speciesId);
                 // Compute scaling factors.
-                double scaleX = crownDiameter / plant.CrownDiameter;
+                double scaleXY = crownDiameter / plant.CrownDiameter;
                 // Vertical scale is the requested height over the registry height, e.g. 15 m over
                 // 10 m gives 1.5 on Z.
-                double scaleY = height / plant.Height;
+                double scaleZ = height / plant.Height;
 
                 // The plant's sizes are overwritten only after both ratios are computed, since the
                 // ratios read the registry values.
@@ -107,7 +107,7 @@ namespace AlnoVel.Grasshopper.Vegetation
                 // origin, then moved to the position, so scaling never shifts the tree off its
                 // point.
                 var plantGoo = new Plant_Goo(plant, MoveToOrigin(rhinoMesh))
-                    .Transform(Transform.Scale(Plane.WorldXY, scaleX, scaleX, scaleY)).Transform(Transform.Translation(new Point3d(position.X, position.Y, position.Z) - Point3d.Origin)) as Plant_Goo;
+                    .Transform(Transform.Scale(Plane.WorldXY, scaleXY, scaleXY, scaleZ)).Transform(Transform.Translation(new Point3d(position.X, position.Y, position.Z) - Point3d.Origin)) as Plant_Goo;
 
                 DA.SetData(0, plantGoo);
             }
