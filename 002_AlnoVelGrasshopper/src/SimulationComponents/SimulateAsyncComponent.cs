@@ -40,8 +40,7 @@ namespace AlnoVel.Grasshopper.SimulationComponents
         {
             get
             {
-                var i = Core.Assets.GetImage(Core.Assets.NamedAssets.RunSimulationIcon24);
-                return i;
+                return Core.Assets.GetImage(Core.Assets.NamedAssets.RunSimulationIcon24);
             }
         }
 
@@ -54,7 +53,7 @@ namespace AlnoVel.Grasshopper.SimulationComponents
         /// The output sockets match the current analyses only when their counts are equal; a null
         /// list gives false.
         /// </summary>
-        public bool IsIOReady => ((CurrentAnalysisList?.Count == Params.Output.Count));
+        public bool IsIOReady => CurrentAnalysisList?.Count == Params.Output.Count;
         public int OutputCount
         {
             get
@@ -91,7 +90,7 @@ namespace AlnoVel.Grasshopper.SimulationComponents
                 var analysis = CurrentAnalysisList[index];
                 if (analysis != null)
                 {
-                    Param_GenericObject param = new Param_GenericObject
+                    return new Param_GenericObject
                     {
                         Name = analysis.DisplayName,
                         NickName = analysis.DisplayName,
@@ -99,7 +98,6 @@ namespace AlnoVel.Grasshopper.SimulationComponents
                         MutableNickName = false,
                         Access = GH_ParamAccess.item
                     };
-                    return param;
                 }
             }
 
@@ -265,7 +263,7 @@ namespace AlnoVel.Grasshopper.SimulationComponents
                         // publishes results rather than starting the runs again.
                         buttonPressed = false;
 
-                        List<Task> Tasks = new List<Task>();
+                        List<Task> tasks = new List<Task>();
                         // The runs report into the arrays of this press: outputs rebuilt meanwhile
                         // get new arrays and do not take results of the analyses run here.
                         var results = ProperResults;
@@ -277,13 +275,12 @@ namespace AlnoVel.Grasshopper.SimulationComponents
                             int taskId = i + 1;
                             int parameterIndex = i;
                             bool isRestoring = analysisList[i].Status == ExecutionStatus.COMPLETED;
-                            Task t1 = Task.Run(async () =>
+                            Task task = Task.Run(async () =>
                             {
                                 try
                                 {
                                     var analysis = analysisList[parameterIndex];
-                                    ExecutionStatus analysisStatus = analysis.Status;
-                                    switch (analysisStatus)
+                                    switch (analysis.Status)
                                     {
                                         case ExecutionStatus.FAILED:
                                         case ExecutionStatus.NONE:
@@ -326,7 +323,7 @@ namespace AlnoVel.Grasshopper.SimulationComponents
                                 }
                             }
                             );
-                            Tasks.Add(t1);
+                            tasks.Add(task);
 
                             // Runs right after Task.Run without waiting, so this line describes
                             // the start, not the outcome.
