@@ -62,12 +62,11 @@ namespace AlnoVel.Geometry
 
                 // Normal via cross product of edges
                 var normal = Vector3.Cross(v1 - v0, v2 - v0);
-                // This holds the plain length, not the square, so dividing by it below makes the
-                // normal unit length.
-                var lenSq = normal.Length();
+                // Dividing by the length below makes the normal unit length.
+                var length = normal.Length();
 
                 // Degenerate triangle check (extremely small area)
-                if (lenSq <= 1e-9f)
+                if (length <= 1e-9f)
                 {
                     // Degenerate triangles are left out of the edge map, the adjacency and the
                     // groups, so they appear in no output group.
@@ -77,7 +76,7 @@ namespace AlnoVel.Geometry
                     continue;
                 }
 
-                normal /= lenSq;
+                normal /= length;
 
                 triNormals[t] = normal;
                 // plane equation: dot(normal, X) + d = 0
@@ -137,16 +136,16 @@ namespace AlnoVel.Geometry
             {
                 if (degenerate[t] || visited[t]) continue;
 
-                // Despite the name this is a queue, so the walk is breadth-first; marking on
-                // enqueue keeps a triangle from being queued twice.
-                var stack = new Queue<int>();
+                // The walk is breadth-first; marking on enqueue keeps a triangle from being queued
+                // twice.
+                var queue = new Queue<int>();
                 var group = new List<int>();
-                stack.Enqueue(t);
+                queue.Enqueue(t);
                 visited[t] = true;
 
-                while (stack.Count > 0)
+                while (queue.Count > 0)
                 {
-                    int ct = stack.Dequeue();
+                    int ct = queue.Dequeue();
                     group.Add(ct);
                     var neigh = adjacency[ct];
                     for (int n = 0; n < neigh.Count; n++)
@@ -155,7 +154,7 @@ namespace AlnoVel.Geometry
                         if (!visited[nb])
                         {
                             visited[nb] = true;
-                            stack.Enqueue(nb);
+                            queue.Enqueue(nb);
                         }
                     }
                 }
@@ -220,19 +219,19 @@ namespace AlnoVel.Geometry
 
                 foreach (var e in boundaryEdges)
                 {
-                    if (!boundaryAdj.TryGetValue(e.A, out var list))
+                    if (!boundaryAdj.TryGetValue(e.A, out var listA))
                     {
-                        list = new List<int>();
-                        boundaryAdj[e.A] = list;
+                        listA = new List<int>();
+                        boundaryAdj[e.A] = listA;
                     }
-                    list.Add(e.B);
+                    listA.Add(e.B);
 
-                    if (!boundaryAdj.TryGetValue(e.B, out var list2))
+                    if (!boundaryAdj.TryGetValue(e.B, out var listB))
                     {
-                        list2 = new List<int>();
-                        boundaryAdj[e.B] = list2;
+                        listB = new List<int>();
+                        boundaryAdj[e.B] = listB;
                     }
-                    list2.Add(e.A);
+                    listB.Add(e.A);
                 }
 
                 // Both inner and outer outlines land in OuterLoops, with no distinction between
