@@ -18,9 +18,7 @@ namespace AlnoVel.Geometry
 
             // Uses a 1e-6 tolerance; a triangle index outside the vertex list throws here rather
             // than being reported.
-            var degenerateTris = mesh.Triangles.Where(tri => GeometryHelper.IsDegenerateTriangle(verts[tri.A], verts[tri.B], verts[tri.C], 1e-6f)).ToList();
-
-            return degenerateTris;
+            return mesh.Triangles.Where(tri => GeometryHelper.IsDegenerateTriangle(verts[tri.A], verts[tri.B], verts[tri.C], 1e-6f)).ToList();
         }
 
         /// <summary>
@@ -107,7 +105,7 @@ namespace AlnoVel.Geometry
             var visited = new bool[triCount];
             var flipped = new bool[triCount];
             var flippedList = new List<Triangle>();
-            var visitedStack = new Queue<int>();
+            var queue = new Queue<int>();
 
             // Build adjacency using existing method
             var adjacency = BuildAdjacency(triangles);
@@ -118,11 +116,11 @@ namespace AlnoVel.Geometry
                 if (!visited[startTriIndex])
                 {
                     visited[startTriIndex] = true;
-                    visitedStack.Enqueue(startTriIndex);
+                    queue.Enqueue(startTriIndex);
 
-                    while (visitedStack.Count > 0)
+                    while (queue.Count > 0)
                     {
-                        var curTriIndex = visitedStack.Dequeue();
+                        var curTriIndex = queue.Dequeue();
                         var curTri = triangles[curTriIndex];
                         var neighbourIndices = adjacency[curTriIndex];
                         foreach (var neighbourIndex in neighbourIndices)
@@ -140,7 +138,7 @@ namespace AlnoVel.Geometry
                                 // Marking on enqueue rather than on dequeue keeps each triangle
                                 // from being queued twice.
                                 visited[neighbourIndex] = true;
-                                visitedStack.Enqueue(neighbourIndex);
+                                queue.Enqueue(neighbourIndex);
                             }
                         }
                     }
