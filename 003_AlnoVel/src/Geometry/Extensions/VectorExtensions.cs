@@ -30,10 +30,9 @@ public static class VectorExtensions
         // Reserves one slot per complete triple, so 7 values give capacity 2; any trailing one or
         // two values never form a vector and are dropped.
         var vertices = new List<Vector3>(coordinates.Count / 3);
-        const int offset = 0 + 2;
         // The index points at the z of each triple, so the loop stops before a partial triple:
         // with 8 values, i takes 2 and 5 and then 8 ends the loop.
-        for (int i = offset; i < coordinates.Count; i += 3)
+        for (int i = 2; i < coordinates.Count; i += 3)
         {
             var x = coordinates[i - 2];
             var y = coordinates[i - 1];
