@@ -14,8 +14,7 @@ namespace AlnoVel.Geometry.Extensions
         {
             var mesh = new InfraMesh(source);
             mesh.Transform(matrix);
-            // Passes 8 to the conversion back to a dotbim mesh.
-            return mesh.ToDotbimMesh(8);
+            return mesh.ToDotbimMesh(InfraMesh.DefaultRoundingDigits);
         }
     }
 }
