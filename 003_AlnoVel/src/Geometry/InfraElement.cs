@@ -77,7 +77,7 @@ namespace AlnoVel.Geometry
     {
       meshId = -1;
 
-      if (this.TryGetUserProperty("dotbim.MeshId", out int mesh))
+      if (this.TryGetUserProperty(PropertyNames.DotbimMeshId, out int mesh))
       {
         meshId = mesh;
         return true;
@@ -218,13 +218,13 @@ namespace AlnoVel.Geometry
       // Pre-convert DTO meshes
       var infraMeshLookup = dotbimFile.Meshes.ToDictionary(
           dm => dm.MeshId,
-          dm => new InfraMesh(dm) { UserProperties = { ["dotbim.MeshId"] = dm.MeshId } }
+          dm => new InfraMesh(dm) { UserProperties = { [PropertyNames.DotbimMeshId] = dm.MeshId } }
       );
       foreach (var dotElement in dotbimFile.Elements)
       {
         var element = FromDotbimElement(dotElement);
-        element.UserProperties["dotbim.FileInfo"] = dotbimFile.Info;
-        element.UserProperties["dotbim.FileSchemaVersion"] = dotbimFile.SchemaVersion;
+        element.UserProperties[PropertyNames.DotbimFileInfo] = dotbimFile.Info;
+        element.UserProperties[PropertyNames.DotbimFileSchemaVersion] = dotbimFile.SchemaVersion;
 
         // FromDotbimElement is called without a mesh, so the element normally starts empty and
         // gets the mesh that matches its MeshId from the lookup. Elements that share a MeshId
@@ -257,9 +257,9 @@ namespace AlnoVel.Geometry
 
       var element = new InfraElement();
       element.SetUUID(uuid);
-      element.UserProperties["dotbim.MeshId"] = dotbimElement.MeshId;
-      element.UserProperties["dotbim.ElementType"] = dotbimElement.Type;
-      element.UserProperties["dotbim.ElementInfo"] = dotbimElement.Info;
+      element.UserProperties[PropertyNames.DotbimMeshId] = dotbimElement.MeshId;
+      element.UserProperties[PropertyNames.DotbimElementType] = dotbimElement.Type;
+      element.UserProperties[PropertyNames.DotbimElementInfo] = dotbimElement.Info;
       element.Transform.LocalPosition = dotbimElement.Vector.ToVector3();     
       element.Transform.LocalRotation = dotbimElement.Rotation.ToQuaternion();
       // Scale is reset to One because the dotbim element supplies only a position and a rotation.
@@ -324,19 +324,19 @@ namespace AlnoVel.Geometry
 
       // The stored MeshId is unboxed as int. A value of any other type throws
       // InvalidCastException.
-      if (UserProperties.TryGetValue("dotbim.MeshId", out var meshId))
+      if (UserProperties.TryGetValue(PropertyNames.DotbimMeshId, out var meshId))
         element.MeshId = (int)meshId;
       else
         element.Type = "Undefined";
 
       // The type is always assigned here, which overwrites the value set in the MeshId branch
       // above.
-      if (UserProperties.TryGetValue("dotbim.ElementType", out var type))
+      if (UserProperties.TryGetValue(PropertyNames.DotbimElementType, out var type))
         element.Type = type as string;
       else
         element.Type = "";
 
-      if (UserProperties.TryGetValue("dotbim.ElementInfo", out var info))
+      if (UserProperties.TryGetValue(PropertyNames.DotbimElementInfo, out var info))
         element.Info = info as Dictionary<string, string>;
       else
         element.Info = new Dictionary<string, string>();
@@ -349,7 +349,7 @@ namespace AlnoVel.Geometry
       var dotFile = new File();
 
       // A file without a stored schema version is given "1.0.0".
-      if(UserProperties.TryGetValue("dotbim.FileSchemaVersion", out var version))
+      if(UserProperties.TryGetValue(PropertyNames.DotbimFileSchemaVersion, out var version))
         dotFile.SchemaVersion = (string)version;
       else
         dotFile.SchemaVersion = "1.0.0";
@@ -361,7 +361,7 @@ namespace AlnoVel.Geometry
 
       dotFile.Elements.Add(ToDotbimElement());
 
-      if (UserProperties.TryGetValue("dotbim.FileInfo", out var info))
+      if (UserProperties.TryGetValue(PropertyNames.DotbimFileInfo, out var info))
         dotFile.Info = info as Dictionary<string, string>;
       else
         dotFile.Info = new Dictionary<string, string>();

@@ -112,7 +112,7 @@ namespace AlnoVel.Geometry
             }
 
             //Retain mesh Id data from original dotbim
-            this.UserProperties["dotbim.MeshId"] = dotMesh.MeshId;
+            this.UserProperties[PropertyNames.DotbimMeshId] = dotMesh.MeshId;
         }
 
         /// <summary>
@@ -239,7 +239,7 @@ namespace AlnoVel.Geometry
             meshId = -1;
             // The property is set from dotbim import; its absence leaves meshId at -1 and returns
             // false.
-            if (this.TryGetUserProperty("dotbim.MeshId", out int id))
+            if (this.TryGetUserProperty(PropertyNames.DotbimMeshId, out int id))
             {
                 meshId = id;
                 return true;
@@ -250,7 +250,7 @@ namespace AlnoVel.Geometry
         public bool TryGetGeoJsonFeatureId(out string featureId)
         {
             featureId = string.Empty;
-            if (this.TryGetUserProperty("geojson.FeatureId", out string id))
+            if (this.TryGetUserProperty(PropertyNames.GeoJsonFeatureId, out string id))
             {
                 featureId = id;
                 return true;
@@ -361,7 +361,7 @@ namespace AlnoVel.Geometry
                 var infraMesh = new InfraMesh(dotMesh);
 
                 // Preserve MeshId in UserProperties for round-tripping
-                infraMesh.UserProperties["dotbim.MeshId"] = dotMesh.MeshId;
+                infraMesh.UserProperties[PropertyNames.DotbimMeshId] = dotMesh.MeshId;
 
                 infraMeshes.Add(new InfraMesh(dotMesh));
             }

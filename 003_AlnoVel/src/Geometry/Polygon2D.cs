@@ -126,7 +126,7 @@ namespace AlnoVel.Geometry
         public bool TryGetGeoJsonFeatureId(out string featureId)
         {
             featureId = string.Empty;
-            if (this.TryGetUserProperty("geojson.FeatureId", out string id))
+            if (this.TryGetUserProperty(PropertyNames.GeoJsonFeatureId, out string id))
             {
                 featureId = id;
                 return true;
@@ -137,7 +137,7 @@ namespace AlnoVel.Geometry
         public bool TryGetGeoJsonProperties(out Dictionary<string, object> properties)
         {
             properties = new Dictionary<string, object>();
-            if (this.TryGetUserProperty("geojson.Properties", out Dictionary<string, object> dict))
+            if (this.TryGetUserProperty(PropertyNames.GeoJsonProperties, out Dictionary<string, object> dict))
             {
                 properties = dict;
                 return true;

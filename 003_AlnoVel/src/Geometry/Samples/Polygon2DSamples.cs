@@ -52,7 +52,7 @@ namespace AlnoVel.Geometry.Samples
                 var bimElement = new InfraElement();
                 bimElement.BaseColor = ColorHDR.Random().ToRGBA();
                 // Ids run in order across all meshes, starting at 0.
-                bimElement.SetUserProperty("dotbim.MeshId", meshId++);
+                bimElement.SetUserProperty(PropertyNames.DotbimMeshId, meshId++);
                 bimElement.AddMesh(mesh);
                 elements.Add(bimElement);
             }
@@ -85,8 +85,8 @@ namespace AlnoVel.Geometry.Samples
 
                     var bimElement = new InfraElement();
                     bimElement.BaseColor = matMetaData.Item2.ToRGBA();
-                    bimElement.SetUserProperty("dotbim.ElementType", matMetaData.Item1);
-                    bimElement.SetUserProperty("dotbim.MeshId", dtbMesh.MeshId);
+                    bimElement.SetUserProperty(PropertyNames.DotbimElementType, matMetaData.Item1);
+                    bimElement.SetUserProperty(PropertyNames.DotbimMeshId, dtbMesh.MeshId);
                     bimElement.AddMesh(mesh);
 
                     elements.Add(bimElement);
