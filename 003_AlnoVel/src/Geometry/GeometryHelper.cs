@@ -158,10 +158,10 @@ namespace AlnoVel.Geometry
       Speckle.DoubleNumerics.Vector3 a,
       Speckle.DoubleNumerics.Vector3 b,
       Speckle.DoubleNumerics.Vector3 c,
-      double epsilon = 1e-6f)
+      double epsilon = VectorExtensions.EpsilonCoarse)
     {
       // quick test: identical or nearly identical vertices
-      if (a.AlmostEqual(b, 1e-6f) || b.AlmostEqual(c, 1e-6f) || c.AlmostEqual(a, 1e-6f))
+      if (a.AlmostEqual(b, VectorExtensions.EpsilonCoarse) || b.AlmostEqual(c, VectorExtensions.EpsilonCoarse) || c.AlmostEqual(a, VectorExtensions.EpsilonCoarse))
         return true;
 
       // geometric test: nearly collinear / zero-area
@@ -339,7 +339,7 @@ namespace AlnoVel.Geometry
     /// <summary>
     /// Check if a triangle is roughly a line.
     /// </summary>
-    public static bool AreRoughlyCollinear(Speckle.DoubleNumerics.Vector3 a, Speckle.DoubleNumerics.Vector3 b, Speckle.DoubleNumerics.Vector3 c, double epsilon = 1e-6f)
+    public static bool AreRoughlyCollinear(Speckle.DoubleNumerics.Vector3 a, Speckle.DoubleNumerics.Vector3 b, Speckle.DoubleNumerics.Vector3 c, double epsilon = VectorExtensions.EpsilonCoarse)
     {
         // Both edges start at a, and the squared length of their cross product is compared with
         // epsilon squared. This is twice the triangle area squared, so the test depends on edge
@@ -359,7 +359,7 @@ namespace AlnoVel.Geometry
         IReadOnlyList<Triangle> trisIn,
         out List<Speckle.DoubleNumerics.Vector3> vertsOut,
         out List<Triangle> trisOut,
-        double tolerance = 1e-6f)
+        double tolerance = VectorExtensions.EpsilonCoarse)
     {
       vertsOut = new List<Speckle.DoubleNumerics.Vector3>();
       trisOut = new List<Triangle>(trisIn.Count);
@@ -394,7 +394,7 @@ namespace AlnoVel.Geometry
     IReadOnlyList<int> indicesIn,
     out List<Speckle.DoubleNumerics.Vector3> vertsOut,
     out List<int> indicesOut,
-    double tolerance = 1e-6f)
+    double tolerance = VectorExtensions.EpsilonCoarse)
     {
       vertsOut = new List<Speckle.DoubleNumerics.Vector3>();
       indicesOut = new List<int>(indicesIn.Count);

@@ -1,3 +1,4 @@
+using AlnoVel.Geometry.Extensions;
 using Speckle.DoubleNumerics;
 using System;
 using System.Collections.Generic;
@@ -18,7 +19,7 @@ namespace AlnoVel.Geometry
 
             // Uses a 1e-6 tolerance; a triangle index outside the vertex list throws here rather
             // than being reported.
-            return mesh.Triangles.Where(tri => GeometryHelper.IsDegenerateTriangle(verts[tri.A], verts[tri.B], verts[tri.C], 1e-6f)).ToList();
+            return mesh.Triangles.Where(tri => GeometryHelper.IsDegenerateTriangle(verts[tri.A], verts[tri.B], verts[tri.C], VectorExtensions.EpsilonCoarse)).ToList();
         }
 
         /// <summary>
@@ -55,7 +56,7 @@ namespace AlnoVel.Geometry
 
                 // Signed area below the tolerance, including any negative value, is counted as
                 // degenerate and skipped without updating previousNormal.
-                if (GeometryHelper.CalculateSignedArea(A, B, C) < 1e-6f)
+                if (GeometryHelper.CalculateSignedArea(A, B, C) < VectorExtensions.EpsilonCoarse)
                 {
                     degenerateTriangles.Add(tri);
                     continue;

@@ -184,7 +184,7 @@ namespace AlnoVel.Geometry
                 }
 
                 // Opposite-facing normals can cancel out, so a near-zero sum falls back to +Z.
-                if (averageNormal.LengthSquared() > 1e-6f)
+                if (averageNormal.LengthSquared() > VectorExtensions.EpsilonCoarse)
                     averageNormal = Vector3.Normalize(averageNormal);
                 else
                     averageNormal = Vector3.UnitZ;
