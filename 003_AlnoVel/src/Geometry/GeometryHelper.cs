@@ -186,11 +186,10 @@ namespace AlnoVel.Geometry
       var ab = b - a;
       var ac = c - a;
       var cross = Speckle.DoubleNumerics.Vector3.Cross(ab, ac);
-      var rArea = cross.Length();
       // The cross product length is the parallelogram area and half of it is the triangle area.
       // This value is never negative, so it does not carry the orientation. Use the winding-order
       // method for that.
-      return 0.5d * rArea;
+      return 0.5d * cross.Length();
     }
 
     /// <summary>

@@ -197,15 +197,13 @@ namespace AlnoVel.Geometry
 
       // This is only reached with at least one mesh, because Aggregate without a seed throws on an
       // empty sequence.
-      var bounds = _meshes
+      return _meshes
         .Select(m => m.GetBoundingBox())
         .Aggregate((bounds, next) =>
         {
           bounds.Encapsulate(next);
           return bounds;
         });
-
-      return bounds;
     }
     #region DTOs
 
@@ -233,8 +231,7 @@ namespace AlnoVel.Geometry
           element.Meshes.FirstOrDefault(m => m.TryGetDotbimMeshId(out var meshId) && meshId == dotElement.MeshId) == null)
         {
           // An element whose MeshId has no mesh in the file causes a KeyNotFoundException here.
-          var lookupMesh = infraMeshLookup[dotElement.MeshId];
-          element.AddMesh(lookupMesh);
+          element.AddMesh(infraMeshLookup[dotElement.MeshId]);
         }
 
         rList.Add(element);

@@ -324,17 +324,16 @@ namespace AlnoVel.Geometry
             var dotMesh = new dotbim.Mesh();
 
             // Convert vertices to coordinates
-            var coordinates = _vertices
+            dotMesh.Coordinates = _vertices
                 .SelectMany(v => new[]
                 {
                     Math.Round(v.X, precision),
                     Math.Round(v.Y, precision),
                     Math.Round(v.Z, precision)
                 }).ToList();
-            dotMesh.Coordinates = coordinates;
 
             // Assign indices from compiled 
-            dotMesh.Indices = GetFlattenedIndices().Select(idx => idx).ToList();
+            dotMesh.Indices = GetFlattenedIndices().ToList();
 
             //Retrieve original mesh ID, if it exists
             if (this.TryGetDotbimMeshId(out int meshId))
