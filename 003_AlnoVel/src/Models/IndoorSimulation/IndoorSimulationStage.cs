@@ -26,7 +26,7 @@ namespace AlnoVel.Models.IndoorSimulation
         /// </summary>
         public static readonly Bounds DefaultStageBounds = new Bounds(Vector3.Zero, new Vector3(new Vector2(512), 200));
 
-        [JsonProperty("name", Order = -90)]
+        [JsonProperty("name", Order = NameOrder)]
         public string Name { get; set; }
 
         [JsonProperty("containingStructureId")]
@@ -485,7 +485,7 @@ namespace AlnoVel.Models.IndoorSimulation
     /// </summary>
     public abstract class SimulationEntity : DataModelBase, IGeometryProvider
     {
-        [JsonProperty("name", Order = -90)]
+        [JsonProperty("name", Order = NameOrder)]
         public string Name { get; set; }
 
         [JsonProperty("materialId")]
