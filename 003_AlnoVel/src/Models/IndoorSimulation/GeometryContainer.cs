@@ -50,7 +50,7 @@ namespace AlnoVel.Models.IndoorSimulation
         private Position _vector3PositionAsPosition
         {
             get => Position;
-            set { Position = (Vector3)value; }
+            set { Position = value; }
         }
 
         [JsonIgnore]

@@ -49,7 +49,7 @@ namespace AlnoVel.Models.IndoorSimulation
                 GeometryContainer.GeometryPayloadCategory.DotbimMesh => GeometryContainer.FromDotbimMesh(payloadJson?.ToObject<dotbim.Mesh>(serializer)),
                 _ => throw new JsonSerializationException($"Unknown geometry type '{payloadKind}'")
             };
-            container.Position = (Vector3)jsonObject["position"].ToObject<Position>();
+            container.Position = jsonObject["position"].ToObject<Position>();
             // Rotation is read with the default quaternion mapping, not through the lowercase
             // converter used when writing.
             container.Rotation = jsonObject["rotation"].ToObject<Quaternion>();
