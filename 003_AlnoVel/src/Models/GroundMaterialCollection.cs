@@ -66,8 +66,7 @@ namespace AlnoVel.Models
 			// Iterate over the surfaces of this element.
 			foreach( Feature feature in Elements[id].Features )
 			{
-				var temp = feature.ToPolygons2D( origin, true );
-				result.Add( temp );
+				result.Add( feature.ToPolygons2D( origin, true ) );
 			}
 			return result;
 		}

@@ -79,8 +79,7 @@ namespace AlnoVel.Models
 		{
 			if( obj is UniqueId )
 			{
-				var id = ( UniqueId )obj;
-				return Equals( id );
+				return Equals( ( UniqueId )obj );
 			}
 			return false;
 		}

@@ -25,8 +25,7 @@ namespace AlnoVel.Models
 			foreach( var item in this._elements )
 			{
 				// Add the ID to the value
-				KeyValuePair<Guid, PlantModel> element = item;
-				element.Value.SetUUID( element.Key );
+				item.Value.SetUUID( item.Key );
 			}
 		}
 

@@ -155,8 +155,7 @@ namespace AlnoVel.Models.IndoorSimulation
             };
             // With a zero position and identity rotation, the stored instance itself is returned,
             // so changes to it alter this container.
-            var transform = Position;
-            if (!applyTransform || (transform == Vector3.Zero && Rotation == Quaternion.Identity))
+            if (!applyTransform || (Position == Vector3.Zero && Rotation == Quaternion.Identity))
             {
                 return payload;
             }
@@ -168,7 +167,7 @@ namespace AlnoVel.Models.IndoorSimulation
             {
                 case dotbim.Mesh mesh:
                     // A transformed copy is returned; the stored mesh is left as it is.
-                    return new DotbimMeshPayload(mesh.GetTransformed(matrix)).Value as T;
+                    return mesh.GetTransformed(matrix) as T;
                 case dotbim.File file:
                     throw new NotSupportedException("Transforming a dotbim file payload is not supported.");
                 default:
@@ -219,8 +218,7 @@ namespace AlnoVel.Models.IndoorSimulation
                     return InfraMesh.MergeMeshes(elements.Select(e => e.GetMergedMesh(false)));
 
                 case GeometryPayloadCategory.DotbimMesh:
-                    var dotbimMesh = GetPayload<dotbim.Mesh>();
-                    return new InfraMesh(dotbimMesh);
+                    return new InfraMesh(GetPayload<dotbim.Mesh>());
                 default:
                     return null;
 

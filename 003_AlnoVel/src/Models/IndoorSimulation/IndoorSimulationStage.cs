@@ -201,16 +201,14 @@ namespace AlnoVel.Models.IndoorSimulation
                 // an empty payload.
                 if (b.HasGeometry)
                 {
-                    var bdn = b.ToInfraMesh().GetBoundingBox();
-                    Boundary.Encapsulate(bdn);
+                    Boundary.Encapsulate(b.ToInfraMesh().GetBoundingBox());
                 }
             }
             foreach (var f in Openings.Values)
             {
                 if (f.HasGeometry)
                 {
-                    var bdn = f.ToInfraMesh().GetBoundingBox();
-                    Boundary.Encapsulate(bdn);
+                    Boundary.Encapsulate(f.ToInfraMesh().GetBoundingBox());
                 }
             }
         }
