@@ -26,7 +26,7 @@ namespace AlnoVel.Models.IndoorSimulation
         /// </summary>
         public static readonly Bounds DefaultStageBounds = new Bounds(Vector3.Zero, new Vector3(new Vector2(512), 200));
 
-        [JsonProperty("name", Order = -90)]
+        [JsonProperty("name", Order = NameOrder)]
         public string Name { get; set; }
 
         [JsonProperty("containingStructureId")]
@@ -201,16 +201,14 @@ namespace AlnoVel.Models.IndoorSimulation
                 // an empty payload.
                 if (b.HasGeometry)
                 {
-                    var bdn = b.ToInfraMesh().GetBoundingBox();
-                    Boundary.Encapsulate(bdn);
+                    Boundary.Encapsulate(b.ToInfraMesh().GetBoundingBox());
                 }
             }
             foreach (var f in Openings.Values)
             {
                 if (f.HasGeometry)
                 {
-                    var bdn = f.ToInfraMesh().GetBoundingBox();
-                    Boundary.Encapsulate(bdn);
+                    Boundary.Encapsulate(f.ToInfraMesh().GetBoundingBox());
                 }
             }
         }
@@ -485,7 +483,7 @@ namespace AlnoVel.Models.IndoorSimulation
     /// </summary>
     public abstract class SimulationEntity : DataModelBase, IGeometryProvider
     {
-        [JsonProperty("name", Order = -90)]
+        [JsonProperty("name", Order = NameOrder)]
         public string Name { get; set; }
 
         [JsonProperty("materialId")]
