@@ -38,13 +38,12 @@ namespace AlnoVel.Core.Elements
         {
             var month = TimeFrame.ExtractMonthFilter();
             var hours = TimeFrame.ExtractHourBlockFilter();
-            var parameters = new Dictionary<string, object>
+            return new Dictionary<string, object>
             {
                 { "Month", month },
                 { "Hours", hours },
                 { "Type", Type }
             };
-            return parameters;
         }
     }
 }

@@ -29,11 +29,10 @@ namespace AlnoVel.Core.Elements
 
         public override Dictionary<string, object> GetDisplayParameters()
         {
-            var parameters = new Dictionary<string, object>
+            return new Dictionary<string, object>
             {
                 { "Type", Type }
             };
-            return parameters;
         }
     }
 }

@@ -46,14 +46,13 @@ namespace AlnoVel.Core.Elements
         {
             var season = TimeFrame.ExtractSeasonFilter();
             var hours = TimeFrame.ExtractHourBlockFilter();
-            var parameters = new Dictionary<string, object>
+            return new Dictionary<string, object>
             {
                 { "Season", season },
                 { "Hours", hours },
                 { "Criteria", Criteria },
                 { "Type", Type }
             };
-            return parameters;
         }
     }
 }
