@@ -40,12 +40,11 @@ namespace AlnoVel.Core.Elements
 
       // Day 1 to day 32 covers every day of the start through end months, since no month has more
       // than 31 days.
-      var timeFrame = new TimeFrame
+      return new TimeFrame
       {
         StartTime = TimeDate.Create(monthStart, 1, hourStart),
         EndTime = TimeDate.Create(monthEnd, 32, hourEnd)
       };
-      return timeFrame;
     }
 
     /// <summary>
@@ -73,13 +72,12 @@ namespace AlnoVel.Core.Elements
       var hourRange = Mappings.HoursOfTheDayMap[hours];
       var hourStart = hourRange.StartTime;
       var hourEnd = hourRange.EndTime;
-      var timeFrame = new TimeFrame
+      return new TimeFrame
       {
         _hemisphere = hemisphere,
         StartTime = TimeDate.Create(seasonStart, 1, hourStart),
         EndTime = TimeDate.Create(seasonEnd, 32, hourEnd)
       };
-      return timeFrame;
     }
 
     #endregion
@@ -92,15 +90,13 @@ namespace AlnoVel.Core.Elements
     public SeasonFilter ExtractSeasonFilter()
     {
       var seasonMap = _hemisphere == HemisphereFilter.North ? Mappings.NorthenSeasonsMap : Mappings.SouthernSeasonsMap;
-      var result = seasonMap.FirstOrDefault(kvPair =>
+      return seasonMap.FirstOrDefault(kvPair =>
       {
-        var tup = kvPair.Value;
-        var n = StartTime.Month;
-        var m = EndTime.Month;
-        var test = tup.StartTime == n && tup.EndTime == m;
-        return test;
+        var range = kvPair.Value;
+        var startMonth = StartTime.Month;
+        var endMonth = EndTime.Month;
+        return range.StartTime == startMonth && range.EndTime == endMonth;
       }).Key;
-      return result;
     }
 
     /// <summary>
@@ -108,15 +104,13 @@ namespace AlnoVel.Core.Elements
     /// </summary>
     public MonthFilter ExtractMonthFilter()
     {
-      var result = Mappings.MonthRangeMap.FirstOrDefault(kvPair =>
+      return Mappings.MonthRangeMap.FirstOrDefault(kvPair =>
       {
-        var tup = kvPair.Value;
-        var n = StartTime.Month;
-        var m = EndTime.Month;
-        var test = tup.StartTime == n && tup.EndTime == m;
-        return test;
+        var range = kvPair.Value;
+        var startMonth = StartTime.Month;
+        var endMonth = EndTime.Month;
+        return range.StartTime == startMonth && range.EndTime == endMonth;
       }).Key;
-      return result;
     }
 
     /// <summary>
@@ -125,15 +119,13 @@ namespace AlnoVel.Core.Elements
     /// </summary>
     public HourBlockFilter ExtractHourBlockFilter()
     {
-      var result = Mappings.HoursOfTheDayMap.FirstOrDefault(kvPair =>
+      return Mappings.HoursOfTheDayMap.FirstOrDefault(kvPair =>
       {
-        var tup = kvPair.Value;
-        var n = StartTime.Hour;
-        var m = EndTime.Hour;
-        var test = tup.StartTime == n && tup.EndTime == m;
-        return test;
+        var range = kvPair.Value;
+        var startHour = StartTime.Hour;
+        var endHour = EndTime.Hour;
+        return range.StartTime == startHour && range.EndTime == endHour;
       }).Key;
-      return result;
     }
     #endregion
   }
