@@ -62,20 +62,18 @@ namespace AlnoVel.Core.Elements
 
       async Task<string> AsyncCommand()
       {
-        string responseBody = await HttpService.Instance.SendRequestAsync(
+        return await HttpService.Instance.SendRequestAsync(
           HttpMethod.Get,
           EndpointMap.User(),
           null,
           client.Cookies,
           client.GetHeaders(),
           timeout: 30 * 1000);
-        return responseBody;
       }
 
       User PostProcess(string responseBody)
       {
-        User user = JsonConvert.DeserializeObject<User>(responseBody);
-        return user;
+        return JsonConvert.DeserializeObject<User>(responseBody);
       }
 
       return await CommandHandler.ExecuteVerboseAsync(AsyncCommand, PostProcess);

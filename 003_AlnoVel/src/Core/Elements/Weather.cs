@@ -26,7 +26,7 @@ namespace AlnoVel.Core.Elements
     private static JObject ToWeatherFilter(TimeFrame tf)
     {
 
-      var time = new JObject
+      var startTime = new JObject
       {
         ["month"] = tf.StartTime.Month,
         ["day"] = 1,
@@ -41,13 +41,11 @@ namespace AlnoVel.Core.Elements
       };
 
 
-      var weatherFilter = new JObject
+      return new JObject
       {
-        ["startTime"] = time,
+        ["startTime"] = startTime,
         ["endTime"] = endTime,
       };
-
-      return weatherFilter;
 
     }
 
@@ -75,18 +73,14 @@ namespace AlnoVel.Core.Elements
       // so invalid JSON throws from JObject.Parse here.
       string responseBody = await CommandHandler.ExecuteVerboseAsync(
         async () =>
-        {
-          string responseBody = await
-            HttpService.Instance.SendRequestAsync(
+          await HttpService.Instance.SendRequestAsync(
             HttpMethod.Post,
             EndpointMap.GetWindData(client.ActiveProject.Weather.Id),
             body.ToString(Formatting.None),
             client.Cookies,
             client.GetHeaders(),
             timeout: 10 * 1000
-            );
-          return responseBody;
-        },
+            ),
         response => response
       );
 
@@ -114,18 +108,14 @@ namespace AlnoVel.Core.Elements
 
       string responseBody = await CommandHandler.ExecuteVerboseAsync(
         async () =>
-        {
-          string responseBody = await
-            HttpService.Instance.SendRequestAsync(
+          await HttpService.Instance.SendRequestAsync(
             HttpMethod.Post,
             EndpointMap.GetWindData(client.ActiveProject.Weather.Id),
             body.ToString(Formatting.None),
             client.Cookies,
             client.GetHeaders(),
             timeout: 10 * 1000
-            );
-          return responseBody;
-        },
+            ),
         response => response
       );
 

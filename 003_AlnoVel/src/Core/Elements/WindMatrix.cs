@@ -68,9 +68,7 @@ namespace AlnoVel.Core.Elements
       WindDataItem[] wdItemArray = new WindDataItem[numberOfWindDirections];
       for (int i = 0; i < numberOfWindDirections; i++)
       {
-        var item = jsonResponse[i];
-        var wdItem = item.ToObject<WindDataItem>();
-        wdItemArray[i] = wdItem;
+        wdItemArray[i] = jsonResponse[i].ToObject<WindDataItem>();
       }
 
       return new WindMatrix { WindData = wdItemArray };
@@ -88,20 +86,18 @@ namespace AlnoVel.Core.Elements
 
       async Task<string> AsyncCommand()
       {
-        string responseBody = await HttpService.Instance.SendRequestAsync(
+        return await HttpService.Instance.SendRequestAsync(
           HttpMethod.Post,
           EndpointMap.GetWindData(client.ActiveProject.Weather.Id),
           body,
           client.Cookies,
           client.GetHeaders(),
           timeout: 30 * 1000);
-        return responseBody;
       }
 
       WindMatrix PostProcess(string responseBody)
       {
-        WindMatrix windMatrix = PostExecute(responseBody);
-        return windMatrix;
+        return PostExecute(responseBody);
       }
 
       return await CommandHandler.ExecuteVerboseAsync(AsyncCommand, PostProcess);
