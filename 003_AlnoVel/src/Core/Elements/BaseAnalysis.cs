@@ -135,11 +135,11 @@ namespace AlnoVel.Core.Elements
         /// </summary>
         string Stringify()
         {
-            var su = JObject.FromObject(this);
-            su.Remove("displayName");
-            su.Remove("analysis-id");
+            var json = JObject.FromObject(this);
+            json.Remove("displayName");
+            json.Remove("analysis-id");
 
-            return new JObject(su.Properties().OrderBy(p => p.Name)).ToString(Formatting.None);
+            return new JObject(json.Properties().OrderBy(p => p.Name)).ToString(Formatting.None);
         }
 
         /// <summary>
@@ -359,8 +359,7 @@ namespace AlnoVel.Core.Elements
             {
                 try
                 {
-                    var data = await PreExecution();
-                    var body = data;
+                    var body = await PreExecution();
                     // An empty payload ends the run quietly, without sending a request or changing
                     // Status.
                     if (string.IsNullOrEmpty(body))
@@ -528,7 +527,7 @@ namespace AlnoVel.Core.Elements
         public static async Task<AnalysisResult> LoadAnalysisResult(Guid analysisId)
         {
             var client = BaseClient.ActiveClient;
-            var analysisResult = await CommandHandler.ExecuteVerboseAsync(
+            return await CommandHandler.ExecuteVerboseAsync(
                 async () => await HttpService.Instance.SendRequestAsync(
                     HttpMethod.Get,
                     EndpointMap.Analysis(client.ActiveProject.UUID, analysisId),
@@ -538,13 +537,8 @@ namespace AlnoVel.Core.Elements
                     "application/json",
                     10000
                 ),
-                (responseBody) =>
-                {
-                    var analysis = JsonConvert.DeserializeObject<AnalysisResult>(responseBody);
-                    return analysis;
-                }
+                (responseBody) => JsonConvert.DeserializeObject<AnalysisResult>(responseBody)
             );
-            return analysisResult;
         }
 
 
