@@ -324,13 +324,13 @@ namespace AlnoVel.Core.Elements
                     var val = NumericMatrix[x][y];
                     if (val != null)
                     {
-                        var vak = val.Value;
+                        var value = val.Value;
                         // Widen the range to include the value
-                        if (vak < minResult)
-                            minResult = vak;
+                        if (value < minResult)
+                            minResult = value;
 
-                        if (vak > maxResult)
-                            maxResult = vak;
+                        if (value > maxResult)
+                            maxResult = value;
                     }
                 }
             }
@@ -362,17 +362,17 @@ namespace AlnoVel.Core.Elements
                         if (NumericMatrix[x][y].HasValue)
                         {
 
-                            var thisMatrix = NumericMatrix[x][y].GetValueOrDefault();
+                            var cellValue = NumericMatrix[x][y].GetValueOrDefault();
                             if (doBinning)
                             {
                                 // With min 0, max 10 and 20 colours, a value of 5 falls near the
                                 // middle bin; the returned index picks the colour directly.
-                                var bin = Imaging.Binning(thisMatrix, minResult, maxResult, resultCount);
+                                var bin = Imaging.Binning(cellValue, minResult, maxResult, resultCount);
                                 ColorMatrix[x, y] = resultColors.ElementAt(bin);
                             }
                             else
                             {
-                                ColorMatrix[x, y] = Imaging.LinearInterpolation(thisMatrix, minResult, maxResult, resultColors.ToArray());
+                                ColorMatrix[x, y] = Imaging.LinearInterpolation(cellValue, minResult, maxResult, resultColors.ToArray());
                             }
                         }
                     }

@@ -250,10 +250,10 @@ namespace AlnoVel.Core.Elements
 
         private Guid GetAnalysisId(BaseAnalysis analysis)
         {
-            foreach (var key in AnalysisCollection)
+            foreach (var analysisPair in AnalysisCollection)
             {
-                if (key.Value == analysis)
-                    return key.Key;
+                if (analysisPair.Value == analysis)
+                    return analysisPair.Key;
             }
             throw new KeyNotFoundException("analysis not found in Active Project.");
         }
@@ -261,11 +261,11 @@ namespace AlnoVel.Core.Elements
         private bool TryGetAnalysisId(BaseAnalysis analysis, out Guid id)
         {
             id = Guid.Empty;
-            foreach (var key in AnalysisCollection)
+            foreach (var analysisPair in AnalysisCollection)
             {
-                if (key.Value == analysis)
+                if (analysisPair.Value == analysis)
                 {
-                    id = key.Key;
+                    id = analysisPair.Key;
                     return true;
                 }
             }
