@@ -226,8 +226,7 @@ namespace AlnoVel.Core.Elements
             // A result that has not been run yet has no data, and its bitmap is the placeholder.
             if (HasValues)
             {
-                string body = ExtractResultData();
-                PopulateDataMatrix(body);
+                PopulateDataMatrix(ExtractResultData());
                 // Order matters: the colour matrix needs Size and the data matrices, and the bitmap
                 // below needs the colour matrix.
                 PopulateColorMatrix();
@@ -249,8 +248,7 @@ namespace AlnoVel.Core.Elements
             {
                 // Rebuilding from R, G and B only gives alpha 255, so a half-transparent palette
                 // entry becomes solid in the legend.
-                var castColor = Color.FromArgb(c.R, c.G, c.B);
-                resultList.Add(castColor);
+                resultList.Add(Color.FromArgb(c.R, c.G, c.B));
             }
 
             LegendColors = resultList;
