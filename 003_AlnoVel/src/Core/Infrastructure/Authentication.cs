@@ -87,11 +87,11 @@ namespace AlnoVel.Core.Infrastructure
         {
             var vector = context.Request.QueryString["vector"];
             var encrypted = context.Request.QueryString["cookies"];
-            var _authorizationCode = context.Request.QueryString["code"];
+            var authorizationCode = context.Request.QueryString["code"];
 
             // All three query values are needed to decrypt; if any is missing, null is returned
             // and the login fails.
-            if (string.IsNullOrEmpty(vector) || string.IsNullOrEmpty(encrypted) || string.IsNullOrEmpty(_authorizationCode))
+            if (string.IsNullOrEmpty(vector) || string.IsNullOrEmpty(encrypted) || string.IsNullOrEmpty(authorizationCode))
             {
                 _log.AppendLine("Error: Tokens not found!");
                 return null;
@@ -101,7 +101,7 @@ namespace AlnoVel.Core.Infrastructure
 
             // The key is the code for this attempt plus the code from the callback, so it only
             // matches a callback for the attempt currently running.
-            var key = _pluginCode + _authorizationCode;
+            var key = _pluginCode + authorizationCode;
             var cookies = Security.DecryptSHA256(encrypted, vector, key);
             _log.AppendLine("Success!");
 

@@ -36,11 +36,11 @@ namespace AlnoVel.Core.Infrastructure
                 base64 = PadBase64(base64);
             }
             // Decode the Base64 string to a byte array
-            var compressedData = Convert.FromBase64String(base64);
+            var bytes = Convert.FromBase64String(base64);
 
             // Convert the byte array to UTF-8 string
 
-            return Encoding.UTF8.GetString(compressedData);
+            return Encoding.UTF8.GetString(bytes);
         }
         /// <summary>
         /// Produces a Base64 ZIP holding a single entry; UnzipAndDecodeFromBase64 reads back only
