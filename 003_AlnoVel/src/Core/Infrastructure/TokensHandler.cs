@@ -217,18 +217,14 @@ namespace AlnoVel.Core.Infrastructure
             try
             {
                 await CommandHandler.ExecuteVerboseAsync(async () =>
-                {
-                    string responseBody = await HttpService.Instance
+                    await HttpService.Instance
                         .SendRequestAsync(
                             HttpMethod.Get,
                             endPoint: EndpointMap.VerifyToken(),
                             body: null,
                             cookies: client.Cookies,
                             headers: client.GetHeaders(),
-                            timeout: 10000);
-
-                    return responseBody;
-                },
+                            timeout: 10000),
                 response =>
                 {
                     return response;
