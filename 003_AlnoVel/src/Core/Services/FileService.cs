@@ -192,8 +192,8 @@ namespace AlnoVel.Core.Services
             
             foreach (string file in files)
             {
-                var filePath = Path.GetFileNameWithoutExtension(file);
-                dotbim.File parsedBimFile = ReadSavedPlantDotbimFile(filePath);
+                var fileName = Path.GetFileNameWithoutExtension(file);
+                dotbim.File parsedBimFile = ReadSavedPlantDotbimFile(fileName);
 
                 // The GUID comes from the first element, not from the file name; a later file with
                 // the same GUID replaces the earlier one.

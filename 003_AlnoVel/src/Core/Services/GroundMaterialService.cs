@@ -27,7 +27,7 @@ namespace AlnoVel.Core.Services
             {
                 // The registry is keyed by model id, but the values do not carry it, so each entry
                 // is given its key after it is deserialized.
-                Func<string, GroundMaterialRegistry> response = (string responseBody) =>
+                Func<string, GroundMaterialRegistry> responseParser = (string responseBody) =>
                 {
                     var groundRegistry = JsonConvert.DeserializeObject<GroundMaterialRegistry>(responseBody);
                     foreach (var ground in groundRegistry.GroundMaterials)
@@ -39,7 +39,7 @@ namespace AlnoVel.Core.Services
 
                 // Any failure, whether from the network, authentication or parsing, is swallowed,
                 // so callers get null instead of an exception.
-                return await CommandHandler.GetAsync(EndpointMap.GroundMaterialsRegistry(), response);
+                return await CommandHandler.GetAsync(EndpointMap.GroundMaterialsRegistry(), responseParser);
             }
             catch (Exception)
             {

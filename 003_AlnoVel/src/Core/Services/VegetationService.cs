@@ -26,7 +26,7 @@ namespace AlnoVel.Core.Services
 
         public async Task<IRegistry> GetRegistryAsync()
         {
-            Func<string, VegetationRegistry> response = (string responseBody) =>
+            Func<string, VegetationRegistry> responseParser = (string responseBody) =>
             {
                 var vegRegistry = JsonConvert.DeserializeObject<VegetationRegistry>(responseBody);
                 foreach (var plant in vegRegistry.Plants)
@@ -35,7 +35,7 @@ namespace AlnoVel.Core.Services
                 }
                 return vegRegistry;
             };
-            var registry = await CommandHandler.GetAsync(EndpointMap.VegetationRegistry(), response);
+            var registry = await CommandHandler.GetAsync(EndpointMap.VegetationRegistry(), responseParser);
 
             // The registry is saved to disk after every fetch so there is a local copy.
             FileService.Instance.SaveToDisk(registry);
