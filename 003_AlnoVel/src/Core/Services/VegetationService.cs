@@ -56,8 +56,7 @@ namespace AlnoVel.Core.Services
                     ["elements"] = JToken.FromObject(project.Vegetation.Elements)
                 }.ToString();
 
-                var collection = await CommandHandler.PostAsync(EndpointMap.VegetationCollection(), requestBody);
-                return collection;
+                return await CommandHandler.PostAsync(EndpointMap.VegetationCollection(), requestBody);
             }
 
             return string.Empty;
@@ -128,8 +127,7 @@ namespace AlnoVel.Core.Services
             {
                 // After a change the server's copy replaces the local one, so the caller sees what
                 // was actually stored.
-                var updatedCollection = await GetCollectionAsync(project.UUID, project.VegetationId);
-                collection = updatedCollection;
+                collection = await GetCollectionAsync(project.UUID, project.VegetationId);
             }
 
             return collection;
