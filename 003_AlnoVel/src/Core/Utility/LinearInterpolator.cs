@@ -83,10 +83,10 @@ namespace AlnoVel.Core.Utility
 
                 // For V1=0, V2=10, weights 1 and value 2: ww1=1/4, ww2=1/64, so the result is
                 // 0.15625/0.265625 ≈ 0.588.
-                var result1 = V1 * ww1 + V2 * ww2;
-                var result2 = ww1 + ww2;
+                var weightedSum = V1 * ww1 + V2 * ww2;
+                var weightSum = ww1 + ww2;
 
-                return result1 / result2;
+                return weightedSum / weightSum;
             }
             else
             {

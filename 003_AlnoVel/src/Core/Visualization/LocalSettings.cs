@@ -170,7 +170,7 @@ public class BaseVisualConfiguration
 
         // Ignoring default values keeps zero subdivision factors and empty fields in the override
         // from wiping current values.
-        JObject currentObject = JObject.FromObject(config, serializer);
+        JObject sourceObject = JObject.FromObject(config, serializer);
         // The destination is serialized with defaults, so the merged JSON contains every property
         // and PopulateObject rewrites all of them.
         JObject destinationObject = JObject.FromObject(this);
@@ -183,7 +183,7 @@ public class BaseVisualConfiguration
             MergeArrayHandling = MergeArrayHandling.Replace
         };
 
-        destinationObject.Merge(currentObject, mergeSettings);
+        destinationObject.Merge(sourceObject, mergeSettings);
 
         // Writes the merged values back into this same instance, so a shared configuration object
         // is changed in place.
