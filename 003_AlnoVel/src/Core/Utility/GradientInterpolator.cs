@@ -25,7 +25,7 @@ namespace AlnoVel.Core.Utility
         {
             Colors = colors.ToArray();
             // Every colour starts with weight 1.0.
-            Weights = (from x in Enumerable.Repeat(1.0, Colors.Length) select x).ToArray();
+            Weights = Enumerable.Repeat(1.0, Colors.Length).ToArray();
             // One slot per adjacent colour pair, each null until assigned. An empty colour
             // sequence gives length -1, and creating the array throws.
             BucketInterpolators = new LinearInterpolator[Colors.Length - 1];
