@@ -120,10 +120,10 @@ namespace AlnoVel.Core
 
     public static async Task<bool> VerifyTokens(ClientApp clientApp)
     {
-      string method = BaseURI + "/api/tokens/verify";
+      string url = BaseURI + "/api/tokens/verify";
       bool result = false;
 
-      var jsonResponse = await CommandRunner.Instance.GetAsync(method, clientApp.ApplicationId, clientApp.Cookies, null, clientApp.Version, clientApp.AccessToken, 30000);
+      var jsonResponse = await CommandRunner.Instance.GetAsync(url, clientApp.ApplicationId, clientApp.Cookies, null, clientApp.Version, clientApp.AccessToken, 30000);
 
       // An empty response gives false; a non-empty body without a boolean "success" field throws
       // while parsing.
@@ -135,17 +135,17 @@ namespace AlnoVel.Core
 
     public static async Task RefreshTokens(ClientApp clientApp)
     {
-      string method = BaseURI + "/api/verify";
+      string url = BaseURI + "/api/verify";
 
-      var jsonResponse = await CommandRunner.Instance.GetAsync(method, clientApp.ApplicationId, clientApp.Cookies, null, clientApp.Version, clientApp.AccessToken, 30000);
+      var jsonResponse = await CommandRunner.Instance.GetAsync(url, clientApp.ApplicationId, clientApp.Cookies, null, clientApp.Version, clientApp.AccessToken, 30000);
 
     }
 
     [Obsolete]
     public static async Task<User> GetUserAsync(ClientApp clientApp)
     {
-      string method = BaseURI + "/api/users";
-      var jsonResponse = await CommandRunner.Instance.GetAsync(method, clientApp.ApplicationId, clientApp.Cookies, null, clientApp.Version, clientApp.AccessToken, 30000);
+      string url = BaseURI + "/api/users";
+      var jsonResponse = await CommandRunner.Instance.GetAsync(url, clientApp.ApplicationId, clientApp.Cookies, null, clientApp.Version, clientApp.AccessToken, 30000);
 
       // A body that mentions a missing user throws first; an empty body is taken to mean the
       // plugin version is refused.
@@ -159,9 +159,9 @@ namespace AlnoVel.Core
 
     public static async Task<Project> GetProjectAsync(ClientApp clientApp, Guid projectId)
     {
-      string method = $"{BaseURI}/api/projects/{projectId}";
+      string url = $"{BaseURI}/api/projects/{projectId}";
 
-      var jsonResponse = await CommandRunner.Instance.GetAsync(method, clientApp.ApplicationId, clientApp.Cookies, null, clientApp.Version, clientApp.AccessToken, 30000);
+      var jsonResponse = await CommandRunner.Instance.GetAsync(url, clientApp.ApplicationId, clientApp.Cookies, null, clientApp.Version, clientApp.AccessToken, 30000);
       // TypeNameHandling.None means no "$type" field in the response can choose the CLR type that
       // is created.
       var projectDTO = JsonConvert.DeserializeObject<Project>(jsonResponse, new JsonSerializerSettings()
@@ -197,10 +197,10 @@ namespace AlnoVel.Core
     {
       // Coordinates are formatted with the invariant culture, so the query always has a '.' decimal
       // mark.
-      string method = $@"{BaseURI}/api/weatherloc?lng={coordinates.X.ToString(CultureInfo.InvariantCulture)}&lat={coordinates.Y.ToString(CultureInfo.InvariantCulture)}";
+      string url = $@"{BaseURI}/api/weatherloc?lng={coordinates.X.ToString(CultureInfo.InvariantCulture)}&lat={coordinates.Y.ToString(CultureInfo.InvariantCulture)}";
       
       WeatherLocation weatherLocation = null;
-      JObject jsonResponse = JsonConvert.DeserializeObject(await CommandRunner.Instance.GetAsync(method, clientApp.ApplicationId, clientApp.Cookies, null, clientApp.Version, clientApp.AccessToken, 30000)) as JObject;
+      JObject jsonResponse = JsonConvert.DeserializeObject(await CommandRunner.Instance.GetAsync(url, clientApp.ApplicationId, clientApp.Cookies, null, clientApp.Version, clientApp.AccessToken, 30000)) as JObject;
 
       // Returns null unless the response holds both "id" and "location_data"; the id sits outside
       // the location data, so it is copied in by hand.
@@ -287,7 +287,7 @@ namespace AlnoVel.Core
 
         return result;
       }
-      catch (System.Net.Http.HttpRequestException e100) when (e100.ToString().Contains("413"))
+      catch (System.Net.Http.HttpRequestException httpEx) when (httpEx.ToString().Contains("413"))
       {
         throw new GeometryException("G101: Geometry too big. Simplify geometry and try again.");
       }
@@ -352,7 +352,7 @@ namespace AlnoVel.Core
         {
           throw new AuthenticationException("A102: Your subscription is inactive. Please renew to continue using the app.");
         }
-        catch ( System.Net.Http.HttpRequestException e304 ) when ( e304.Message.Contains("505") )
+        catch ( System.Net.Http.HttpRequestException httpEx ) when ( httpEx.Message.Contains("505") )
         {
           throw new VersionMismatchException( $@"V101: The current version ({client.Version}) of the application is no longer supported. Please update to continue using the app.");
         }
@@ -445,12 +445,12 @@ namespace AlnoVel.Core
       // The response must be a JSON array; an object or empty body throws while parsing.
       JArray result = JArray.Parse( await CommandRunner.Instance.PostAsync(url, client.ApplicationId, payload, client.Cookies,
         null, client.Version, client.AccessToken, "application/json", 10000) );
-      WindDataItem[] up = new WindDataItem[result.Count];
+      WindDataItem[] windData = new WindDataItem[result.Count];
 
       for (int i = 0; i < result.Count; i++)
-        up[i] = result[i].ToObject<WindDataItem>();
+        windData[i] = result[i].ToObject<WindDataItem>();
 
-      return new WindDataMatrix() { WindData = up };
+      return new WindDataMatrix() { WindData = windData };
     }
     #endregion Async Methods
   }
