@@ -66,15 +66,12 @@ namespace AlnoVel.Core
       if (string.IsNullOrEmpty(pluginCode))
         pluginCode = Guid.NewGuid().ToString().Replace("=", "");
 
-      string url = BaseURI + "/login?plugin=" + clientApp.ApplicationId + "&infraredCode=" + pluginCode;
-
-      return url;
+      return BaseURI + "/login?plugin=" + clientApp.ApplicationId + "&infraredCode=" + pluginCode;
     }
 
     private static string GetNewProjectUrl(IClientApp clientApp)
     {
-      string url = BaseURI + "/projects/newproject";
-      return url;
+      return BaseURI + "/projects/newproject";
     }
 
     public static void UserLogout(ClientApp clientApp)
@@ -241,10 +238,8 @@ namespace AlnoVel.Core
     public static async Task<string> AddAnalysisSettingAsync(ClientApp clientApp, Guid projectId, BaseAnalysis analysis)
     {
       string url = $"{BaseURI}/api/projects/{projectId}/analysis";
-      string result = await CommandRunner.Instance.PatchAsync(url, clientApp.ApplicationId, JsonConvert.SerializeObject(analysis, Formatting.None), clientApp.Cookies, 
+      return await CommandRunner.Instance.PatchAsync(url, clientApp.ApplicationId, JsonConvert.SerializeObject(analysis, Formatting.None), clientApp.Cookies, 
         null, clientApp.Version, clientApp.AccessToken, "application/json", 10000 );
-
-      return result;
     }
 
     [Obsolete]
@@ -263,8 +258,7 @@ namespace AlnoVel.Core
       Dictionary<Guid, GeometryContainer> geometries = new() { { Guid.NewGuid(), geometryContainer } };
       string url = $"{BaseURI}/api/projects/{projectId}/geometries";
 
-      string result = await CommandRunner.Instance.PatchAsync(url, clientApp.ApplicationId, JsonConvert.SerializeObject(geometries, Formatting.None), clientApp.Cookies, null, clientApp.Version, clientApp.AccessToken, "application/json", 10000);
-      return result;
+      return await CommandRunner.Instance.PatchAsync(url, clientApp.ApplicationId, JsonConvert.SerializeObject(geometries, Formatting.None), clientApp.Cookies, null, clientApp.Version, clientApp.AccessToken, "application/json", 10000);
     }
 
     public static async Task<string> UpdateGeometriesInProjectAsync(ClientApp clientApp, Guid projectId, IEnumerable<dotbim.Mesh> geometries)
@@ -282,10 +276,8 @@ namespace AlnoVel.Core
 
       try
       {
-        string result = await CommandRunner.Instance.PutAsync( url, clientApp.ApplicationId, jsonPayload, clientApp.Cookies,
+        return await CommandRunner.Instance.PutAsync( url, clientApp.ApplicationId, jsonPayload, clientApp.Cookies,
           null, clientApp.Version, clientApp.AccessToken, "application/json", 10000);
-
-        return result;
       }
       catch (System.Net.Http.HttpRequestException httpEx) when (httpEx.ToString().Contains("413"))
       {
@@ -306,10 +298,8 @@ namespace AlnoVel.Core
 
       string url = $"{BaseURI}/api/projects/{projectId}/geometries";
 
-      string result = await CommandRunner.Instance.PutAsync(url, clientApp.ApplicationId, jsonPayload, clientApp.Cookies, 
+      return await CommandRunner.Instance.PutAsync(url, clientApp.ApplicationId, jsonPayload, clientApp.Cookies, 
         null, clientApp.Version, clientApp.AccessToken, "application/json", 10000);
-
-      return result;
     }
 
     public static async Task<List<string>> AddAnalysisSettingsToProjectAsync(ClientApp clientApp, Guid projectId, IEnumerable<BaseAnalysis> analyses)
@@ -371,10 +361,8 @@ namespace AlnoVel.Core
       {"settings",  analyses.ToArray() }
       };
 
-      string result = await CommandRunner.Instance.PutAsync(url, clientApp.ApplicationId, JsonConvert.SerializeObject(payload, Formatting.None), clientApp.Cookies, 
+      return await CommandRunner.Instance.PutAsync(url, clientApp.ApplicationId, JsonConvert.SerializeObject(payload, Formatting.None), clientApp.Cookies, 
         null, clientApp.Version, clientApp.AccessToken, "application/json", 10000);
-
-      return result;
     }
 
     public static async Task<string> ClearAnalysisSettingsFromProjectAsync(ClientApp clientApp, Guid projectId)
@@ -383,30 +371,24 @@ namespace AlnoVel.Core
 
       string url = $"{BaseURI}/api/projects/{projectId}/analysis";
 
-      string result = await CommandRunner.Instance.PutAsync(url, clientApp.ApplicationId, emptyPayload, clientApp.Cookies,
+      return await CommandRunner.Instance.PutAsync(url, clientApp.ApplicationId, emptyPayload, clientApp.Cookies,
         null, clientApp.Version, clientApp.AccessToken, "application/json", 10000 );
-
-      return result;
     }
 
     public static async Task<string> RemoveAnalysisSettingFromProjectAsync(ClientApp clientApp, Guid projectId, Guid analysisId)
     {
       string url = $"{BaseURI}/api/projects/{projectId}/analysis/{analysisId}";
 
-      string result = await CommandRunner.Instance.DeleteAsync(url, clientApp.ApplicationId, clientApp.Cookies,
+      return await CommandRunner.Instance.DeleteAsync(url, clientApp.ApplicationId, clientApp.Cookies,
         null, clientApp.Version, clientApp.AccessToken, 10000);
-
-      return result;
     }
 
     public static async Task<string> RemoveProjectGeometryFromProjectAsync(ClientApp clientApp, Guid projectId, Guid geometryId)
     {
       string url = $"{BaseURI}/api/projects/{projectId}/geometries/{geometryId}";
 
-      string result = await CommandRunner.Instance.DeleteAsync(url, clientApp.ApplicationId, clientApp.Cookies,
+      return await CommandRunner.Instance.DeleteAsync(url, clientApp.ApplicationId, clientApp.Cookies,
         null, clientApp.Version, clientApp.AccessToken, 10000);
-
-      return result;
     }
 
     /// <summary>
@@ -423,10 +405,8 @@ namespace AlnoVel.Core
 
       string url = $"{BaseURI}/api/weather/{project.Weather.Id}/data";
 
-      string result = await CommandRunner.Instance.PostAsync(url, clientApp.ApplicationId, payload, clientApp.Cookies,
+      return await CommandRunner.Instance.PostAsync(url, clientApp.ApplicationId, payload, clientApp.Cookies,
         null, clientApp.Version, clientApp.AccessToken, "application/json", 10000);
-
-      return result;
     }
 
     public static async Task<WindDataMatrix> GetWindMatrix(ClientApp client, Project project, WindComfortDirections directions = WindComfortDirections.Eight)
