@@ -122,11 +122,11 @@ namespace AlnoVel.Core
           throw new ServerException("S204: Empty response from server. Try again after sometime.");
         }
 
-        catch (System.Net.Http.HttpRequestException e100) when (e100.Message.Contains("400") && e100.Message.Contains("nothing to save.") )
+        catch (System.Net.Http.HttpRequestException httpEx) when (httpEx.Message.Contains("400") && httpEx.Message.Contains("nothing to save.") )
         {
           throw new Exception("N100: Snapshot Aborted. No new changes in project detected.");
         }
-        catch (System.Net.Http.HttpRequestException e101) when (e101.Message.Contains("400") && e101.Message.Contains("There are pending analysis to run."))
+        catch (System.Net.Http.HttpRequestException httpEx) when (httpEx.Message.Contains("400") && httpEx.Message.Contains("There are pending analysis to run."))
         {
           throw new Exception("N101: Pending Analysis. Update all analysis results and try again.");
         }
@@ -134,16 +134,16 @@ namespace AlnoVel.Core
         {
           throw new AuthenticationException("A102: Your subscription is inactive. Please renew to continue using the app.");
         }
-        catch (System.Net.Http.HttpRequestException e105) when (e105.Message.Contains("403") && e105.Message.Contains("Cannot read properties of undefined"))
+        catch (System.Net.Http.HttpRequestException httpEx) when (httpEx.Message.Contains("403") && httpEx.Message.Contains("Cannot read properties of undefined"))
         {
           throw new AuthenticationException("A104: Unsupported Client.");
         }
-        catch (System.Net.Http.HttpRequestException e304) when ( e304.Message.Contains("505") )
+        catch (System.Net.Http.HttpRequestException httpEx) when ( httpEx.Message.Contains("505") )
         {
           throw new VersionMismatchException( $@"V101: The current version ({client.Version}) of the application is no longer supported. Please update to continue using the app.");
         }
 
-        catch (System.Net.Http.HttpRequestException e108) when (e108.Message.Contains("Missing result for analysis result"))
+        catch (System.Net.Http.HttpRequestException httpEx) when (httpEx.Message.Contains("Missing result for analysis result"))
         {
           throw new SnapshotException("N101: Pending Analysis. Update all analysis results and try again.");
         }
