@@ -72,26 +72,26 @@ namespace AlnoVel.Core
                 case HeatStress _:
                     // A fresh copy of the global settings takes the local values, so the shared
                     // global instance keeps its own values for later calls.
-                    var config = new BaseVisualConfiguration();
-                    config.Update(client.VisualizationSettings.VisualConfigurations.HeatStress);
+                    var heatStressConfig = new BaseVisualConfiguration();
+                    heatStressConfig.Update(client.VisualizationSettings.VisualConfigurations.HeatStress);
                     // Throws KeyNotFoundException when Local has no entry for the weather id.
                     // Throws ArgumentNullException when the entry's VisualConfigurations is null.
-                    config.Update(client.VisualizationSettings.Local[weatherId].HeatStress.VisualConfigurations);
-                    return config;
+                    heatStressConfig.Update(client.VisualizationSettings.Local[weatherId].HeatStress.VisualConfigurations);
+                    return heatStressConfig;
 
                 case ColdStress _:
-                    var config2 = new BaseVisualConfiguration();
-                    config2.Update(client.VisualizationSettings.VisualConfigurations.ColdStress);
+                    var coldStressConfig = new BaseVisualConfiguration();
+                    coldStressConfig.Update(client.VisualizationSettings.VisualConfigurations.ColdStress);
                     // Same lookup and update of a copy as heat stress, with the same failures.
-                    config2.Update(client.VisualizationSettings.Local[weatherId].ColdStress.VisualConfigurations);
-                    return config2;
+                    coldStressConfig.Update(client.VisualizationSettings.Local[weatherId].ColdStress.VisualConfigurations);
+                    return coldStressConfig;
 
                 case ThermalComfort _:
-                    var config3 = new BaseVisualConfiguration();
-                    config3.Update(client.VisualizationSettings.VisualConfigurations.ThermalComfort);
+                    var thermalComfortConfig = new BaseVisualConfiguration();
+                    thermalComfortConfig.Update(client.VisualizationSettings.VisualConfigurations.ThermalComfort);
                     // Same lookup and update of a copy as heat stress, with the same failures.
-                    config3.Update(client.VisualizationSettings.Local[weatherId].ThermalComfort.VisualConfigurations);
-                    return config3;
+                    thermalComfortConfig.Update(client.VisualizationSettings.Local[weatherId].ThermalComfort.VisualConfigurations);
+                    return thermalComfortConfig;
 
                 default:
                     // Any other IAnalysis type is rejected.
@@ -193,13 +193,13 @@ namespace AlnoVel.Core
 
             // Ignoring defaults drops zero factors, false values and nulls from the patch, so a
             // patch can never set a subdivision factor back to 0.
-            var updata = JObject.FromObject(config, new JsonSerializer()
+            var patch = JObject.FromObject(config, new JsonSerializer()
             {
                 DefaultValueHandling = DefaultValueHandling.Ignore
             });
 
             // Serialized with its defaults, so every current value is present as the merge base.
-            var me = JObject.FromObject(this);
+            var current = JObject.FromObject(this);
 
             // Null values in the patch keep the existing value. Property names must match
             // case-sensitively.
@@ -210,9 +210,9 @@ namespace AlnoVel.Core
                 MergeArrayHandling = MergeArrayHandling.Replace
             };
 
-            me.Merge(updata, mergeSettings);
+            current.Merge(patch, mergeSettings);
 
-            var json = me.ToString();
+            var json = current.ToString();
             // Writes the merged values back onto this same object, so every holder of this
             // reference sees the change.
             JsonConvert.PopulateObject(json, this);
