@@ -58,8 +58,8 @@ namespace AlnoVel.Core.Utility
             double binStart = minValue + binIndex * binWidth;
             double binEnd = binStart + binWidth;
 
-            (int R, int G, int B) colorEnd = (colors[binIndex].R, colors[binIndex].G, colors[binIndex].B);
-            (int R, int G, int B) colorStart = (colors[binIndex + 1].R, colors[binIndex + 1].G, colors[binIndex + 1].B);
+            (int R, int G, int B) colorStart = (colors[binIndex].R, colors[binIndex].G, colors[binIndex].B);
+            (int R, int G, int B) colorEnd = (colors[binIndex + 1].R, colors[binIndex + 1].G, colors[binIndex + 1].B);
 
             // Example: range 0 to 10 with three colors gives bins of width 5; value 7.5 is in bin
             // 1 with t = 0.5, halfway between colors[1] and colors[2].
@@ -68,9 +68,9 @@ namespace AlnoVel.Core.Utility
 
             // Banker's rounding sends an exact .5 to the even neighbour, so 127.5 becomes 128 and
             // 126.5 becomes 126.
-            int r = (int)Math.Round((1 - t) * colorEnd.R + t * colorStart.R, MidpointRounding.ToEven);
-            int g = (int)Math.Round((1 - t) * colorEnd.G + t * colorStart.G, MidpointRounding.ToEven);
-            int b = (int)Math.Round((1 - t) * colorEnd.B + t * colorStart.B, MidpointRounding.ToEven);
+            int r = (int)Math.Round((1 - t) * colorStart.R + t * colorEnd.R, MidpointRounding.ToEven);
+            int g = (int)Math.Round((1 - t) * colorStart.G + t * colorEnd.G, MidpointRounding.ToEven);
+            int b = (int)Math.Round((1 - t) * colorStart.B + t * colorEnd.B, MidpointRounding.ToEven);
 
             return (r, g, b);
         }
@@ -85,7 +85,7 @@ namespace AlnoVel.Core.Utility
             // With numSegments of 1 this is zero and i / 0.0 is NaN, so the cast gives an
             // undefined index.
             int baseSegments = numSegments - 1;
-            List<(int R, int G, int B)> thermalComfortColors = new();
+            List<(int R, int G, int B)> subdividedColors = new();
 
             for (int i = 0; i < numSegments; i++)
             {
@@ -108,9 +108,9 @@ namespace AlnoVel.Core.Utility
                 int g = (int)Math.Round((1 - fraction) * g1 + fraction * g2);
                 int b = (int)Math.Round((1 - fraction) * b1 + fraction * b2);
 
-                thermalComfortColors.Add((r, g, b));
+                subdividedColors.Add((r, g, b));
             }
-            return thermalComfortColors;
+            return subdividedColors;
         }
 
         /// <summary>

@@ -115,7 +115,7 @@ namespace AlnoVel.Core.Utility
         /// </summary>
         public static async Task<Color[,]> GetAnnualWindComfortColors(WindComfortCriteriaCategory category, string jsonData, int size = 512)
         {
-            var building_envelop_map = GetAssociatedColorMap(category);
+            var colorMap = GetAssociatedColorMap(category);
 
             Color[,] outputColors = new Color[size, size];
 
@@ -126,14 +126,14 @@ namespace AlnoVel.Core.Utility
             {
                 for (int j = 0; j < size; j++)
                 {
-                    string hours = resultMap[i][j];
-                    if (string.IsNullOrEmpty(hours))
+                    string cell = resultMap[i][j];
+                    if (string.IsNullOrEmpty(cell))
                     {
-                        hours = "X";
+                        cell = "X";
                     }
                     // Output cell [i, j] takes resultMap[i][j] with no flip; the flip happens when
                     // the bitmap is drawn.
-                    outputColors[i, j] = building_envelop_map[hours];
+                    outputColors[i, j] = colorMap[cell];
                 }
             }
             return outputColors;
@@ -165,13 +165,13 @@ namespace AlnoVel.Core.Utility
             {
                 for (int j = 0; j < size; j++)
                 {
-                    string hours = resultMap[i][j];
-                    if (string.IsNullOrEmpty(hours))
+                    string cell = resultMap[i][j];
+                    if (string.IsNullOrEmpty(cell))
                     {
                         // Empty cells and the literal string "null" both map to transparent.
-                        hours = "null";
+                        cell = "null";
                     }
-                    outputColors[i, j] = GeneralWindComfort_ColorMap[hours];
+                    outputColors[i, j] = GeneralWindComfort_ColorMap[cell];
                 }
             }
             return outputColors;
