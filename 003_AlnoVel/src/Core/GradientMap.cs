@@ -67,8 +67,8 @@ namespace AlnoVel.Core
             double position = (value - minValue) / range;
 
             // Find the two colors to interpolate between
-            int numColors = colors.Count - 1;
-            double step = 1.0 / numColors;
+            int segmentCount = colors.Count - 1;
+            double step = 1.0 / segmentCount;
             // With three colours step is 0.5, so a position of 0.7 gives index 1 and t of 0.4
             // between colours 1 and 2.
             int index = (int)(position / step);

@@ -198,9 +198,9 @@ namespace AlnoVel.Core
         {
           try
           {
-            var t2 = item.ToObject<double?[]>();
+            var row = item.ToObject<double?[]>();
 
-            var importedValues = t2.ToList();
+            var importedValues = row.ToList();
 
             outList.AddRange(importedValues);
           }
