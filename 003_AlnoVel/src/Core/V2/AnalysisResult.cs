@@ -112,14 +112,14 @@ namespace AlnoVel.Core.V2
                 if (colorInterpBinned)
                 {
                     var colorIndex = Helpers.Binning(value, lowerBound, upperBound, colorCount);
-                    var (r2, g2, b2) = resultColors.ElementAt(colorIndex);
-                    ColorMatrix[i, j] = Color.FromArgb(r2, g2, b2);
+                    var (r, g, b) = resultColors.ElementAt(colorIndex);
+                    ColorMatrix[i, j] = Color.FromArgb(r, g, b);
                 }
                 else
                 {
-                    var (r2, g2, b2) =
+                    var (r, g, b) =
                         Helpers.LinearInterpolation(value, lowerBound, upperBound, resultColors.ToArray());
-                    ColorMatrix[i, j] = Color.FromArgb(r2, g2, b2);
+                    ColorMatrix[i, j] = Color.FromArgb(r, g, b);
                 }
             }
         }
@@ -152,14 +152,14 @@ namespace AlnoVel.Core.V2
                 // An empty or null label takes the colour of the first step.
                 if (string.IsNullOrEmpty(category))
                 {
-                    var (r2, g2, b2) = resultDictionary[VisualConfiguration.Steps[0]];
-                    ColorMatrix[i, j] = Color.FromArgb(r2, g2, b2);
+                    var (r, g, b) = resultDictionary[VisualConfiguration.Steps[0]];
+                    ColorMatrix[i, j] = Color.FromArgb(r, g, b);
                 }
                 else
                 {
                     // A label missing from Steps throws KeyNotFoundException.
-                    var (r2, g2, b2) = resultDictionary[category];
-                    ColorMatrix[i, j] = Color.FromArgb(r2, g2, b2);
+                    var (r, g, b) = resultDictionary[category];
+                    ColorMatrix[i, j] = Color.FromArgb(r, g, b);
                 }
             }
         }
