@@ -310,8 +310,7 @@ namespace AlnoVel.Core.Utility
 
         public static Mesh LoadDotBimMeshFromString(string jsonData)
         {
-            Mesh? dotBimMesh = JsonConvert.DeserializeObject<dotbim.Mesh>(jsonData);
-            return dotBimMesh;
+            return JsonConvert.DeserializeObject<dotbim.Mesh>(jsonData);
         }
 
         public static bool TryGetDotBimMesh(string json, out Mesh mesh)

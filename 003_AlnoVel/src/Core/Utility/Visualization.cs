@@ -105,8 +105,7 @@ namespace AlnoVel.Core.Utility
         {
             JObject jsonObject = JObject.Parse(jsonData);
             var resultString = jsonObject.GetValue("result").ToObject<string>();
-            var json = await Helpers.UnzipAndDecodeFromBase64(resultString);
-            return json;
+            return await Helpers.UnzipAndDecodeFromBase64(resultString);
         }
 
         /// <summary>
