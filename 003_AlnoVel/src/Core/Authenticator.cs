@@ -140,7 +140,7 @@ namespace AlnoVel.Core
             _log.Clear();
 
             int retry = 0;
-            bool status = default(bool);
+            bool status = false;
 
             // The post-increment makes retry count attempts from 1, so the checks below permit
             // maxRetry attempts in all.
