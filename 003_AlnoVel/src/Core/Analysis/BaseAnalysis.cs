@@ -271,14 +271,14 @@ namespace AlnoVel.Core.Analysis
 
                 // Annual wind comfort cells are category strings, not numbers, so
                 // GetVisualizationColors maps them by name.
-                string[][] annualWindComfortRawNumericData = JsonConvert.DeserializeObject<string[][]>(decompressedValue);
+                string[][] annualWindComfortRawData = JsonConvert.DeserializeObject<string[][]>(decompressedValue);
 
 
                 for (int i = 0; i < 512; ++i)
                 {
                     for (int j = 0; j < 512; ++j)
                     {
-                        string annualWindComfortData = annualWindComfortRawNumericData[i][j];
+                        string annualWindComfortData = annualWindComfortRawData[i][j];
                         output[i, j] = annualWindComfortData;
                     }
                 }
