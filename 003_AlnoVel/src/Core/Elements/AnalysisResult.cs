@@ -226,8 +226,7 @@ namespace AlnoVel.Core.Elements
             // A result that has not been run yet has no data, and its bitmap is the placeholder.
             if (HasValues)
             {
-                string body = ExtractResultData();
-                PopulateDataMatrix(body);
+                PopulateDataMatrix(ExtractResultData());
                 // Order matters: the colour matrix needs Size and the data matrices, and the bitmap
                 // below needs the colour matrix.
                 PopulateColorMatrix();
@@ -249,8 +248,7 @@ namespace AlnoVel.Core.Elements
             {
                 // Rebuilding from R, G and B only gives alpha 255, so a half-transparent palette
                 // entry becomes solid in the legend.
-                var castColor = Color.FromArgb(c.R, c.G, c.B);
-                resultList.Add(castColor);
+                resultList.Add(Color.FromArgb(c.R, c.G, c.B));
             }
 
             LegendColors = resultList;
@@ -324,13 +322,13 @@ namespace AlnoVel.Core.Elements
                     var val = NumericMatrix[x][y];
                     if (val != null)
                     {
-                        var vak = val.Value;
+                        var value = val.Value;
                         // Widen the range to include the value
-                        if (vak < minResult)
-                            minResult = vak;
+                        if (value < minResult)
+                            minResult = value;
 
-                        if (vak > maxResult)
-                            maxResult = vak;
+                        if (value > maxResult)
+                            maxResult = value;
                     }
                 }
             }
@@ -362,17 +360,17 @@ namespace AlnoVel.Core.Elements
                         if (NumericMatrix[x][y].HasValue)
                         {
 
-                            var thisMatrix = NumericMatrix[x][y].GetValueOrDefault();
+                            var cellValue = NumericMatrix[x][y].GetValueOrDefault();
                             if (doBinning)
                             {
                                 // With min 0, max 10 and 20 colours, a value of 5 falls near the
                                 // middle bin; the returned index picks the colour directly.
-                                var bin = Imaging.Binning(thisMatrix, minResult, maxResult, resultCount);
+                                var bin = Imaging.Binning(cellValue, minResult, maxResult, resultCount);
                                 ColorMatrix[x, y] = resultColors.ElementAt(bin);
                             }
                             else
                             {
-                                ColorMatrix[x, y] = Imaging.LinearInterpolation(thisMatrix, minResult, maxResult, resultColors.ToArray());
+                                ColorMatrix[x, y] = Imaging.LinearInterpolation(cellValue, minResult, maxResult, resultColors.ToArray());
                             }
                         }
                     }

@@ -26,7 +26,7 @@ namespace AlnoVel.Core.Services
 
         public async Task<IRegistry> GetRegistryAsync()
         {
-            Func<string, VegetationRegistry> response = (string responseBody) =>
+            Func<string, VegetationRegistry> responseParser = (string responseBody) =>
             {
                 var vegRegistry = JsonConvert.DeserializeObject<VegetationRegistry>(responseBody);
                 foreach (var plant in vegRegistry.Plants)
@@ -35,7 +35,7 @@ namespace AlnoVel.Core.Services
                 }
                 return vegRegistry;
             };
-            var registry = await CommandHandler.GetAsync(EndpointMap.VegetationRegistry(), response);
+            var registry = await CommandHandler.GetAsync(EndpointMap.VegetationRegistry(), responseParser);
 
             // The registry is saved to disk after every fetch so there is a local copy.
             FileService.Instance.SaveToDisk(registry);
@@ -56,8 +56,7 @@ namespace AlnoVel.Core.Services
                     ["elements"] = JToken.FromObject(project.Vegetation.Elements)
                 }.ToString();
 
-                var collection = await CommandHandler.PostAsync(EndpointMap.VegetationCollection(), requestBody);
-                return collection;
+                return await CommandHandler.PostAsync(EndpointMap.VegetationCollection(), requestBody);
             }
 
             return string.Empty;
@@ -128,8 +127,7 @@ namespace AlnoVel.Core.Services
             {
                 // After a change the server's copy replaces the local one, so the caller sees what
                 // was actually stored.
-                var updatedCollection = await GetCollectionAsync(project.UUID, project.VegetationId);
-                collection = updatedCollection;
+                collection = await GetCollectionAsync(project.UUID, project.VegetationId);
             }
 
             return collection;
