@@ -34,7 +34,7 @@ namespace AlnoVel.Geometry
     public ColorRGBA BaseColor { get; set; } 
 
     /// <summary>
-    /// The list of <see cref="IInfraHasVertices"/> comprising this element.
+    /// The list of <see cref="InfraMesh"/> comprising this element.
     /// </summary>
     public IReadOnlyCollection<InfraMesh> Meshes => _meshes.AsReadOnly();
 

@@ -500,7 +500,7 @@ namespace AlnoVel.Models.IndoorSimulation
             SetUUID(UniqueId.Create());
         }
 
-        #region IHasGeometry
+        #region IGeometryProvider
 
         /// <summary>
         /// Without geometry, these fall back to the origin and the identity rotation rather than
