@@ -18,9 +18,6 @@ namespace AlnoVel.Grasshopper.AnalysisComponents
     /// </summary>
     public class ThermalComfortIndexComponent : GH_Component
     {
-        /// <summary>
-        /// This reuses the SEThermalMorning asset as the component icon.
-        /// </summary>
         protected override System.Drawing.Bitmap Icon => GetImage(NamedAssets.ThermalComfortIcon24);
         public override GH_Exposure Exposure => GH_Exposure.primary;
         public override Guid ComponentGuid => new Guid("32D388DC-58A2-4226-AC62-A1326116DAD7");
